@@ -244,7 +244,7 @@ public class Collectible : NetworkComponent
             Network.Send(new CollectedEvent()
             {
                 collectibleId = id
-            });
+            }, LiteNetLib.DeliveryMethod.ReliableOrdered);
             OnCollected();
         }
     }

@@ -75,7 +75,7 @@ public class ConnectingPopup : MonoBehaviour
 
     void OnConnectionStatusChanged(Network.NetworkConnectionStatus connectionStatus)
     {
-        if (connectionStatus == Network.NetworkConnectionStatus.FORCE_UPDATE_AVAILABLE)
+        if (connectionStatus == Network.NetworkConnectionStatus.UpdateRequired)
         {
             title.text = "Good News!";
             MessageText = "New Update Available";
@@ -84,7 +84,7 @@ public class ConnectingPopup : MonoBehaviour
 
             Analytics.Instance.ScreenVisit("force_update_popup");
         }
-        else if (connectionStatus == Network.NetworkConnectionStatus.CONNECTED)
+        else if (connectionStatus == Network.NetworkConnectionStatus.Connected)
         {
             MessageText = "Connected!";
             ShowSpinner = false;

@@ -385,16 +385,16 @@ public class FootballGameMode : GameModeBase
         PlayerStats stats = GetPlayerStats(sender);
         stats.name = "Player";
 
-        // Peek compares without consuming, but when equal the int is never read, so the next peek
-        // sees the same goals value rather than ownGoals.
-        if (stats.goals != reader.PeekInt())
+        var goals = reader.GetInt();
+        if (stats.goals != goals)
         {
-            stats.goals = reader.GetInt();
+            stats.goals = goals;
             ShowMessage(GetTeamName(GetPlayerTeam(stats.playerId)) + " scored!");
         }
-        if (stats.ownGoals != reader.PeekInt())
+        var ownGoals = reader.GetInt();
+        if (stats.ownGoals != ownGoals)
         {
-            stats.ownGoals = reader.GetInt();
+            stats.ownGoals = ownGoals;
             // An own goal is announced as a score for the other team.
             ShowMessage(GetTeamName((GetPlayerTeam(stats.playerId)+1)%2) + " scored!");
         }

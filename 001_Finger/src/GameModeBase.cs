@@ -124,19 +124,19 @@ public abstract class GameModeBase : NetworkComponent {
     void ConnectionStatusChanged(Network.NetworkConnectionStatus status) {
         Debug.Log("GameModeBase - ConnectionStatusChanged: " + status);
 
-        if (status == Network.NetworkConnectionStatus.CONNECTED) {
+        if (status == Network.NetworkConnectionStatus.Connected) {
             // This runs on every change to CONNECTED, including the direct call at the end of
             // Start.
             Network.FindGameSession(GetSessionKey(), minNumPlayers, maxNumPlayers, joinWindow, DateTime.UtcNow.Ticks.ToString());
         }
-        else if (status == Network.NetworkConnectionStatus.DISCONNECTED && !menuSkipped) {
+        else if (status == Network.NetworkConnectionStatus.NotConnected && !menuSkipped) {
             QuitToMenu("disconnected");
         }
     }
 
     public virtual void Update() {
         // Trigger SessionReady on timeout
-        if (matchmakeTimeout > 0 && !sessionReady && Network.ConnectionStatus == Network.NetworkConnectionStatus.CONNECTED) {
+        if (matchmakeTimeout > 0 && !sessionReady && Network.ConnectionStatus == Network.NetworkConnectionStatus.Connected) {
             matchmakeTimeout -= Time.deltaTime;
             if (matchmakeTimeout < 0) {
                 sessionReady = true;

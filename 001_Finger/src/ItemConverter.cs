@@ -87,10 +87,10 @@ class ItemConverter : JsonConverter
     {
         get
         {
-            // Created once from the settings field and reused after that.
+            // Created once from Settings and reused after that.
             if(serializer == null)
             {
-                serializer = JsonSerializer.Create(settings);
+                serializer = JsonSerializer.Create(Settings);
             }
 
             return serializer;

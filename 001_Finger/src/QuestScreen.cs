@@ -72,7 +72,7 @@ public class QuestScreen : MonoBehaviour
         // Saves whenever quests were due, even if no quest was found.
         if (amountToTake > 0)
         {
-            PlayerProfile.Save(profile: profile);
+            PlayerProfile.Save(myProfile: profile);
         }
     }
 

@@ -115,6 +115,7 @@ public class ResultScreen : UiPopupBase
         endCallback = callBack;
         this.gameLength = gameLength;
         this.position = relativePosition;
+        DoOpen(PlayerProfile.local);
     }
 
     void DoOpen(PlayerProfile profile)

@@ -2,6 +2,7 @@ using AI;
 using UnityEngine;
 using UnityEngine.AI;
 using System;
+using Behaviour = AI.Behaviour;
 
 public class VehicleAI : NetworkComponent
 {

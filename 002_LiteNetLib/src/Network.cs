@@ -112,6 +112,7 @@ public class Network : MonoBehaviour
     private readonly static DateTime UnixEpoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
     private NetManager netManager;
+    private static NetDataWriter packetWriter = new NetDataWriter();
     private EventBasedNetListener eventListener;
 
     public bool enableSmoothing;
@@ -152,8 +153,8 @@ public class Network : MonoBehaviour
     private int reconnectDelay;
 
     // Network Statistics
-    private ulong bytesInPrev;
-    private ulong bytesOutPrev;
+    private long bytesInPrev;
+    private long bytesOutPrev;
     private float bytesIn;
     private float bytesOut;
     private float statsTimer;
@@ -222,7 +223,7 @@ public class Network : MonoBehaviour
     {
         if (instance.connectedToSession && instance.netManager.GetPeersCount(ConnectionState.Connected) > 0)
         {
-            packets.Send(instance.netManager, packet, method);
+            instance.netManager.SendToAll(Write(packet), method);
         }
     }
 
@@ -230,8 +231,15 @@ public class Network : MonoBehaviour
     {
         if (instance.netManager.GetPeersCount(ConnectionState.Connected) > 0)
         {
-            packets.Send(instance.netManager, packet, method);
+            instance.netManager.SendToAll(Write(packet), method);
         }
+    }
+
+    public static NetDataWriter Write<T>(T packet) where T : class, new()
+    {
+        packetWriter.Reset();
+        packets.Write(packetWriter, packet);
+        return packetWriter;
     }
 
     public static void SubscribePacket<T>(ReceivePacketDelegate receivePacketDelegate) where T : class, new()
@@ -284,6 +292,7 @@ public class Network : MonoBehaviour
 
         eventListener = new EventBasedNetListener();
         netManager = new NetManager(eventListener);
+        netManager.EnableStatistics = true;
 
         packets.RegisterNestedType((writer, vector) => NetworkUtils.Put(writer, vector), reader => NetworkUtils.GetVector2(reader));
         packets.RegisterNestedType((writer, vector) => NetworkUtils.Put(writer, vector), reader => NetworkUtils.GetVector3(reader));
@@ -407,13 +416,19 @@ public class Network : MonoBehaviour
 
         eventListener.PeerConnectedEvent += peer =>
         {
-            Debug.Log("Peer connected: " + peer.EndPoint);
+            Debug.Log("Peer connected: " + peer);
 
             if (mode == NetworkMode.Server)
             {
-                byte playerId = serverPlayerIdCounter++;
-                var connectPacket = new ConnectInfo() { playerId = playerId };
-                packets.Send(peer, connectPacket, DeliveryMethod.ReliableOrdered);
+                byte playerId = ++serverPlayerIdCounter;
+                peer.Tag = playerId;
+                var players = new List<byte>();
+                foreach (var connectedPeer in netManager)
+                {
+                    if (connectedPeer.Tag != null) players.Add((byte)connectedPeer.Tag);
+                }
+                var connectPacket = new ConnectInfo() { playerId = playerId, players = players.ToArray() };
+                peer.Send(Write(connectPacket), DeliveryMethod.ReliableOrdered);
             }
             else if(mode == NetworkMode.Client)
             {
@@ -454,16 +469,16 @@ public class Network : MonoBehaviour
             }
         };
 
-        eventListener.NetworkReceiveEvent += (fromPeer, dataReader, deliveryMethod) =>
+        eventListener.NetworkReceiveEvent += (fromPeer, dataReader, channel, deliveryMethod) =>
         {
             if (mode == NetworkMode.Server)
             {
                 // Relay to peers
-                foreach (var peer in netManager.ConnectedPeerList)
+                foreach (var peer in netManager)
                 {
                     if (peer != fromPeer)
                     {
-                        peer.Send(dataReader.RawData, deliveryMethod);
+                        peer.Send(dataReader.RawData, dataReader.UserDataOffset, dataReader.UserDataSize, deliveryMethod);
                     }
                 }
             }
@@ -556,7 +571,7 @@ public class Network : MonoBehaviour
                 return;
             }
 
-            Debug.Log("Hello from peer: " + peer.EndPoint.Address + ":" + peer.EndPoint.Port);
+            Debug.Log("Hello from peer: " + peer.Address + ":" + peer.Port);
             scene.SendOwnedToPeer(peer);
 
             Send(new HelloPacketAck() { playerId = playerId, targetPlayer = packet.playerId }, DeliveryMethod.ReliableOrdered);
@@ -599,7 +614,7 @@ public class Network : MonoBehaviour
             yield break;
         }
 
-        if (netManager.GetPeersCount(ConnectionState.Outcoming) > 0 || netManager.GetPeersCount(ConnectionState.Incoming) > 0)
+        if (netManager.GetPeersCount(ConnectionState.Outgoing) > 0)
         {
             yield break;
         }
@@ -695,16 +710,16 @@ public class Network : MonoBehaviour
             return String.Empty;
         }
 
-        String str = "Frame=" + instance.scene.Frame + "\nIN: " + instance.bytesIn + "  OUT: " + instance.bytesOut + "\n\nPlayer: " + playerId + "\nPeers connected: " + instance.netManager.ConnectedPeerList.Count + "\n";
-        foreach (NetPeer peer in instance.netManager.ConnectedPeerList)
+        String str = "Frame=" + instance.scene.Frame + "\nIN: " + instance.bytesIn + "  OUT: " + instance.bytesOut + "\n\nPlayer: " + playerId + "\nPeers connected: " + instance.netManager.ConnectedPeersCount + "\n";
+        foreach (NetPeer peer in instance.netManager)
         {
-            str += peer.EndPoint.Address + " --- Ping: " + peer.Ping;
+            str += peer.Address + " --- Ping: " + peer.Ping;
         }
 
         return str;
     }
 
-    public static int Ping { get { return (instance.netManager.ConnectedPeerList.Count > 0) ? instance.netManager.ConnectedPeerList[0].Ping : 0; } }
+    public static int Ping { get { return (instance.netManager.ConnectedPeersCount > 0) ? instance.netManager.FirstPeer.Ping : 0; } }
 
     public void LateUpdate()
     {

@@ -29,7 +29,7 @@ public class NetworkDebugger : MonoBehaviour, INetLogger
         }
     }
 
-    public void WriteNet(ConsoleColor color, string str, params object[] args)
+    public void WriteNet(NetLogLevel level, string str, params object[] args)
     {
         // Newest lines go on top; cutting at 5000 characters drops the oldest tail, possibly
         // mid-line.

@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TordaNex.Network;
 using LiteNetLib;
 using LiteNetLib.Utils;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using Network = TordaNex.Network.Network;
 
 /// <summary>
 /// NetworkScene represents a networked game scene and handles the state of networked
@@ -656,7 +654,7 @@ public class NetworkScene : MonoBehaviour
             createPacket.data = netDataWriter.CopyData();
 
             // Sending this packet through the peer (not the client object) allows the packet to be sent before the hello completes
-            Network.packets.Send(peer, createPacket, DeliveryMethod.ReliableOrdered);
+            peer.Send(Network.Write(createPacket), DeliveryMethod.ReliableOrdered);
         }
 
         // This data is sent every tick, but we want to send here as well so the peer has the latest data
@@ -691,7 +689,7 @@ public class NetworkScene : MonoBehaviour
                 component.networkBitsDirty = 0;
                 if (netDataWriter.Length == posBefore)
                 {
-                    netDataWriter.Length -= sizeof(int);
+                    netDataWriter.SetPosition(netDataWriter.Length - sizeof(int));
                 }
                 else if (channel == DeliveryMethod.Unreliable)
                 {

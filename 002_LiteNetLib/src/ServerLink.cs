@@ -50,7 +50,7 @@ public class ServerLink {
             Disconnect();
         }
 
-        if (!IsConnected || !conn.Poll(1000, SelectMode.SelectRead))
+        if (!IsConnected)
             return;
 
         lock (receivedMessages) {

@@ -1,0 +1,62 @@
+using Finger.Profile;
+using System;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+
+/// <summary>
+/// The shared setup of every test: a fresh engine world, PlayerPrefs in a new temporary file, the
+/// game's data registered, and the game's static caches emptied. Test classes derive from it.
+/// </summary>
+public abstract class TestWorld : IDisposable
+{
+    readonly string prefsPath = Path.Combine(Path.GetTempPath(), "prefs-" + Guid.NewGuid().ToString("N") + ".txt");
+
+    protected TestWorld()
+    {
+        EngineHost.PlayerPrefsPath = prefsPath;
+        Start();
+    }
+
+    /// <summary>
+    /// Quits and starts the game again: PlayerPrefs are written to their file as the engine does at
+    /// quit, and everything else is built anew.
+    /// </summary>
+    protected void Restart()
+    {
+        PlayerPrefs.Save();
+        Start();
+    }
+
+    void Start()
+    {
+        EngineHost.Reset();
+        ClearStatics();
+        GameData.Register();
+    }
+
+    /// <summary>
+    /// The game keeps these for the whole session and has no way to clear them.
+    /// </summary>
+    static void ClearStatics()
+    {
+        ClearStatic(typeof(AssetCollection), "collections");
+        ClearStatic(typeof(Quest), "_quests");
+        ClearStatic(typeof(GameInfo), "instance");
+        ClearStatic(typeof(PlayerProfile), "local_");
+        ClearStatic(typeof(PlayerProfile), "OnProfileInitObservers");
+        ClearStatic(typeof(QuestToken), "QuestUpdateObservers");
+        PlayerProfile.saveMethod = PlayerProfile.SaveMethod.Local;
+        Network.playerId = 0;
+    }
+
+    static void ClearStatic(Type type, string field)
+    {
+        type.GetField(field, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).SetValue(null, null);
+    }
+
+    public void Dispose()
+    {
+        File.Delete(prefsPath);
+    }
+}
