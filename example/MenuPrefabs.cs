@@ -126,7 +126,7 @@ public static partial class GameData
         view.rewardLabel = Child<TextMeshProUGUI>(go, "Reward");
         view.rewardSlot = Child(go, "Slot").AddComponent<RectTransform>();
         view.rewardImage = Child<Image>(go, "Background");
-        view.claimedColor = Color.gray;
+        view.claimedColor = new Color(0.5f, 0.5f, 0.5f, 1f);
         return view;
     }
 

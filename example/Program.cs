@@ -185,20 +185,25 @@ public static class Program
     {
         foreach (var (path, obj) in Objects())
         {
+            var parts = new List<string>();
             var tmp = obj.GetComponent<TMP_Text>();
-            if (tmp != null && !string.IsNullOrEmpty(tmp.text)) Console.WriteLine(path + ": \"" + tmp.text + "\"");
+            if (tmp != null && !string.IsNullOrEmpty(tmp.text)) parts.Add("\"" + tmp.text + "\"");
             var text = obj.GetComponent<Text>();
-            if (text != null && !string.IsNullOrEmpty(text.text)) Console.WriteLine(path + ": \"" + text.text + "\"");
+            if (text != null && !string.IsNullOrEmpty(text.text)) parts.Add("\"" + text.text + "\"");
             var field = obj.GetComponent<TMP_InputField>();
-            if (field != null) Console.WriteLine(path + ": input \"" + field.text + "\"");
+            if (field != null) parts.Add("input \"" + field.text + "\"");
             var image = obj.GetComponent<Image>();
-            if (image != null && image.fillAmount != 1f) Console.WriteLine(path + ": fill " + image.fillAmount.ToString("0.00", CultureInfo.InvariantCulture));
+            if (image != null && image.sprite != null) parts.Add("image " + image.sprite.name);
+            if (image != null && image.fillAmount != 1f) parts.Add("fill " + image.fillAmount.ToString("0.00", CultureInfo.InvariantCulture));
             var button = obj.GetComponent<Button>();
-            if (button != null) Console.WriteLine(path + ": button" + (button.interactable ? "" : " (not interactable)"));
+            if (button != null) parts.Add(button.interactable ? "button" : "button (not interactable)");
+            if (parts.Count > 0) Console.WriteLine(path + ": " + string.Join(", ", parts));
         }
         foreach (var box in EngineHost.GuiBoxes)
         {
-            Console.WriteLine("GUI box: " + box.Replace("\n", "\n  "));
+            // The first lines of each box (the network overlay carries a long log).
+            var lines = box.Trim('\n').Split('\n');
+            Console.WriteLine("GUI box: " + string.Join("\n  ", lines.Take(20)) + (lines.Length > 20 ? "\n  (" + (lines.Length - 20) + " more lines)" : ""));
         }
     }
 }

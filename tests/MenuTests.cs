@@ -260,10 +260,11 @@ public class MenuTests : TestWorld
         networkObject.SetActive(true);
         try
         {
+            var accept = server.AcceptSocketAsync();
             ServerLink.Instance.Connect("127.0.0.1", ((IPEndPoint)server.LocalEndpoint).Port, "test");
-            var serverSide = server.AcceptSocket();
             Network.ConnectToServer("127.0.0.1:" + relay.LocalPort);
-            Until(() => ServerLink.Instance.IsConnected && relay.ConnectedPeersCount == 1, relay);
+            Until(() => accept.IsCompleted && ServerLink.Instance.IsConnected && relay.ConnectedPeersCount == 1, relay);
+            var serverSide = accept.Result;
 
             debug.DisconnectServerLink();
             Assert.False(ServerLink.Instance.IsConnected);

@@ -45,6 +45,13 @@ public class CustomizationView : MonoBehaviour
         var bounds = buttonPrefab.GetComponent<RectTransform>().sizeDelta;
         var contentWidth = contentTransform.rect.width / buttonsPerRow;
 
+        // The buttons of an earlier Open are replaced, not added to.
+        foreach (var oldButton in avatarButtons)
+        {
+            Destroy(oldButton.gameObject);
+        }
+        avatarButtons.Clear();
+
         // INSTANTIATE AVATAR ASSETS
         int count = 0;
         for (int i = 0; i < GameInfo.Instance.avatarAssets.Length; ++i)

@@ -35,6 +35,11 @@ public class LinkService
     readonly string dataFile;
     readonly Dictionary<string, Player> players = new Dictionary<string, Player>();
     readonly Random random = new Random();
+    readonly List<Socket> sockets = new List<Socket>();
+    TcpListener listener;
+
+    // The port it listens on (the one given, or the free one picked for 0).
+    public int Port => ((IPEndPoint)listener.LocalEndpoint).Port;
 
     public LinkService(int port, string relayServer, string minVersion, string fameId, string dataFile)
     {
@@ -52,16 +57,36 @@ public class LinkService
 
     public void Start()
     {
-        var listener = new TcpListener(IPAddress.Any, port);
+        listener = new TcpListener(IPAddress.Any, port);
         listener.Start();
         new Thread(() =>
         {
-            while (true)
+            try
             {
-                var socket = listener.AcceptSocket();
-                new Thread(() => Serve(socket)) { IsBackground = true }.Start();
+                while (true)
+                {
+                    var socket = listener.AcceptSocket();
+                    lock (sockets)
+                    {
+                        sockets.Add(socket);
+                    }
+                    new Thread(() => Serve(socket)) { IsBackground = true }.Start();
+                }
+            }
+            catch (SocketException)
+            {
             }
         }) { IsBackground = true }.Start();
+    }
+
+    // Stops listening and closes every client connection.
+    public void Stop()
+    {
+        listener.Stop();
+        lock (sockets)
+        {
+            sockets.ForEach(s => s.Close());
+        }
     }
 
     // Each direction of a connection runs its own key offset from 0 over every byte, prefixes included.
@@ -120,8 +145,12 @@ public class LinkService
                 stream.Write(data, 0, data.Length);
             }
         }
-        catch (Exception e) when (e is IOException || e is EndOfStreamException || e is JsonException)
+        catch (Exception e) when (e is IOException || e is ObjectDisposedException || e is JsonException)
         {
+        }
+        lock (sockets)
+        {
+            sockets.Remove(socket);
         }
         Console.WriteLine("ServerLink: client disconnected");
     }

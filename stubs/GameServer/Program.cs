@@ -18,20 +18,23 @@ public static class Program
     {
         if (Array.IndexOf(args, "--help") >= 0)
         {
-            Console.WriteLine("GameServer [--link-port 22992] [--relay-port 8900] [--address 127.0.0.1] [--min-version 0]"
+            Console.WriteLine("GameServer [--link-port 22992] [--relay-port 8900] [--address 127.0.0.1[:PORT]] [--min-version 0]"
                 + " [--relay-key sharedkey] [--fame-id fame] [--data FILE]  (or env GAMESERVER_LINK_PORT, ...)");
             return;
         }
 
-        int linkPort = int.Parse(Setting(args, "link-port", "22992"));
-        int relayPort = int.Parse(Setting(args, "relay-port", "8900"));
-        string address = Setting(args, "address", "127.0.0.1");
+        var relay = new Relay(int.Parse(Setting(args, "relay-port", "8900")), Setting(args, "relay-key", "sharedkey"));
+        relay.Start();
 
-        var link = new LinkService(linkPort, address + ":" + relayPort, Setting(args, "min-version", "0"),
+        // The relay handed out to clients: the address with this relay's port, unless it names its own port.
+        string address = Setting(args, "address", "127.0.0.1");
+        string relayServer = address.Contains(':') ? address : address + ":" + relay.Port;
+
+        var link = new LinkService(int.Parse(Setting(args, "link-port", "22992")), relayServer, Setting(args, "min-version", "0"),
             Setting(args, "fame-id", "fame"), Setting(args, "data", null));
         link.Start();
-        Console.WriteLine("ServerLink listening on TCP " + linkPort + ", handing out relay " + address + ":" + relayPort);
+        Console.WriteLine("ServerLink listening on TCP " + link.Port + ", handing out relay " + relayServer);
 
-        new Relay(relayPort, Setting(args, "relay-key", "sharedkey")).Run();
+        relay.Run();
     }
 }

@@ -88,6 +88,10 @@ public class Relay
     readonly NetDataWriter writer = new NetDataWriter();
     readonly List<Session> sessions = new List<Session>();
     NetManager netManager;
+    volatile bool stopped;
+
+    // The port it listens on (the one given, or the free one picked for 0).
+    public int Port => netManager.LocalPort;
 
     public Relay(int port, string key)
     {
@@ -95,7 +99,7 @@ public class Relay
         this.key = key;
     }
 
-    public void Run()
+    public void Start()
     {
         var listener = new EventBasedNetListener();
         netManager = new NetManager(listener);
@@ -136,9 +140,13 @@ public class Relay
         };
 
         netManager.Start(port);
-        Console.WriteLine("Relay listening on UDP " + port);
+        Console.WriteLine("Relay listening on UDP " + Port);
+    }
 
-        while (true)
+    // Serves the peers until Stop.
+    public void Run()
+    {
+        while (!stopped)
         {
             netManager.PollEvents();
 
@@ -154,6 +162,12 @@ public class Relay
 
             Thread.Sleep(5);
         }
+        netManager.Stop();
+    }
+
+    public void Stop()
+    {
+        stopped = true;
     }
 
     Session SessionOf(NetPeer peer)

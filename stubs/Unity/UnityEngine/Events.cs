@@ -7,7 +7,6 @@ namespace UnityEngine.Events
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
 
     // The listeners, in the order they were added; those set up by the host stand for the persistent ones.
     [Serializable]
@@ -26,8 +25,6 @@ namespace UnityEngine.Events
         protected Delegate[] Listeners => listeners.ToArray();
 
         public void RemoveAllListeners() => listeners.Clear();
-
-        public int GetPersistentEventCount() => 0;
     }
 
     [Serializable]

@@ -18,10 +18,6 @@ namespace UnityEngine
             set { if (this is Component c && (object)c.go != null) c.go.objectName = value; else objectName = value; }
         }
 
-        public HideFlags hideFlags { get; set; }
-
-        public int GetInstanceID() => instanceId;
-
         public override string ToString() => name + " (" + GetType().FullName + ")";
 
         public override bool Equals(object other) => other is Object o ? this == o : other == null && destroyed;
@@ -102,8 +98,6 @@ namespace UnityEngine
             }
         }
     }
-
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
 }
 
 namespace UnityEngine
@@ -172,7 +166,7 @@ namespace UnityEngine
         static GameObject Structure(GameObject source, Dictionary<object, object> map)
         {
             var types = source.transform is RectTransform ? new[] { typeof(RectTransform) } : Type.EmptyTypes;
-            var go = new GameObject(source.name, null, types) { active = source.active, tag = source.tag, layer = source.layer, isStatic = source.isStatic };
+            var go = new GameObject(source.name, null, types) { active = source.active, tag = source.tag, layer = source.layer, };
             map[source] = go;
             map[source.transform] = go.transform;
             foreach (var c in source.components)

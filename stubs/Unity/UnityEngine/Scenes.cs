@@ -27,10 +27,8 @@ namespace UnityEngine.SceneManagement
     // A loaded (or once loaded) scene: its roots in order.
     internal sealed class SceneData
     {
-        static int lastHandle;
         internal readonly string name;
         internal readonly int buildIndex;
-        internal readonly int handle = ++lastHandle;
         internal readonly List<GameObject> roots = new List<GameObject>();
         internal bool loaded = true;
 
@@ -51,9 +49,7 @@ namespace UnityEngine.SceneManagement
 
         public string name => data?.name;
         public int buildIndex => data?.buildIndex ?? -1;
-        public int handle => data?.handle ?? 0;
         public bool isLoaded => data != null && data.loaded;
-        public int rootCount => data?.roots.Count ?? 0;
         public bool IsValid() => data != null;
         public GameObject[] GetRootGameObjects() => data?.roots.ToArray() ?? new GameObject[0];
 
@@ -61,7 +57,7 @@ namespace UnityEngine.SceneManagement
         public static bool operator !=(Scene a, Scene b) => a.data != b.data;
         public bool Equals(Scene other) => data == other.data;
         public override bool Equals(object o) => o is Scene s && Equals(s);
-        public override int GetHashCode() => data?.handle ?? 0;
+        public override int GetHashCode() => data?.GetHashCode() ?? 0;
     }
 
     public static class SceneUtility
