@@ -93,7 +93,7 @@ public class MatchResultScreen : MonoBehaviour
     /// <summary>
     /// A zero amount adds nothing and shows no reward row.
     /// </summary>
-    private void AddReward(PlayerProfile profile, ItemAsset reward, int amount, float delay)
+    public static void AddReward(Transform rewardList, PlayerProfile profile, ItemAsset reward, int amount, float delay)
     {
         if (amount == 0)
         {
@@ -122,7 +122,7 @@ public class MatchResultScreen : MonoBehaviour
         foreach (var reward in GameInfo.Instance.GetMatchRewards(playerProfile, match))
         {
             // Each reward row starts 0.5 s after the previous one.
-            AddReward(playerProfile, reward.asset, reward.amount, delay * 0.5f);
+            AddReward(rewardList, playerProfile, reward.asset, reward.amount, delay * 0.5f);
             delay++;
         }
 

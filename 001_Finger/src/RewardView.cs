@@ -27,28 +27,10 @@ public class RewardView : MonoBehaviour
         for (int i = 0; i < rewards.Length; i++)
         {
             // Each reward row starts 0.5 s after the previous one.
-            AddReward(profile, rewards[i].asset, rewards[i].amount, i * 0.5f);
+            MatchResultScreen.AddReward(rewardList, profile, rewards[i].asset, rewards[i].amount, i * 0.5f);
         }
 
         PlayerProfile.Save(null, profile);
-    }
-
-    private void AddReward(PlayerProfile profile, ItemAsset reward, int amount, float delay)
-    {
-        if (amount == 0)
-        {
-            return;
-        }
-
-        if (reward.rewardItemPrefab != null)
-        {
-            var rewardItem = Instantiate(reward.rewardItemPrefab, rewardList);
-            // Read before the add, so the row animates from the old total to the new one.
-            int currentCount = reward.Count(profile.Inventory);
-            rewardItem.AnimateResult(reward, currentCount, currentCount + amount, delay);
-        }
-
-        reward.AddToInventory(profile.Inventory, amount);
     }
 
     public void Close()
