@@ -143,7 +143,7 @@ public static class MenuScene
     /// The prefab the Initializer spawns once and keeps across loads: the network, the server link,
     /// the level loader and the network overlay.
     /// </summary>
-    static GameObject ManagedObjects()
+    public static GameObject ManagedObjects()
     {
         if (managedObjects != null)
         {

@@ -55,10 +55,11 @@ public static class Program
 
         EngineHost.PlayerPrefsPath = prefs;
         EngineHost.RegisterScene("Menu", MenuScene.Build);
-        // The arenas, built in code as the menu is; empty until their builders are written.
-        EngineHost.RegisterScene("TagArena", () => { });
-        EngineHost.RegisterScene("FootballArena", () => { });
+        // The arenas, built in code as the menu is.
+        EngineHost.RegisterScene("TagArena", TagArena.Build);
+        EngineHost.RegisterScene("FootballArena", FootballArena.Build);
         GameData.Register();
+        FootballArena.AddPrefabs();
         SceneManager.LoadScene(0);
 
         var reader = new Thread(() =>

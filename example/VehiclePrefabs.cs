@@ -25,7 +25,7 @@ public static partial class GameData
     {
         var gravityField = VehiclePrefabs.GravityField();
         var powerup = VehiclePrefabs.Ability("GravityPowerup", gravityField, 0f);
-        var ultimate = VehiclePrefabs.Ability("GravityUltimate", gravityField, 15f);
+        var ultimate = VehiclePrefabs.Ability("GravityUltimate", gravityField, 8f);
         MiniBoost = EngineHost.NewPrefab("MiniBoost");
         MiniBoost.AddComponent<BoostEffect>();
         Crown = VehiclePrefabs.Crown(null);
@@ -147,6 +147,7 @@ public static class VehiclePrefabs
     public static GameObject Crown(GameObject boost)
     {
         var crown = EngineHost.NewPrefab(boost == null ? "Crown" : "CrownOnVehicle");
+        crown.tag = "Tag";
         var tag = crown.AddComponent<VehicleTag>();
         if (boost == null)
         {
@@ -180,6 +181,7 @@ public static class VehiclePrefabs
     public static Ability Ability(string name, GameObject effect, float cooldown)
     {
         var ability = EngineHost.NewPrefab(name).AddComponent<Ability>();
+        ability.icon = new Sprite { name = name };
         ability.effectPrefab = effect;
         ability.effectDuration = effect.GetComponent<GravityField>().duration;
         ability.cooldown = cooldown;

@@ -144,10 +144,10 @@ public class VehicleTests : TestWorld
 
         hero.UseUltimate();
         Assert.Equal(0, hero.ultimate.cooldownPhase);
-        Run(7.5f);
+        Run(4f);
         Assert.InRange(hero.ultimate.cooldownPhase, 0.45f, 0.55f);
         Assert.True(powerup == null);
-        Run(7.6f);
+        Run(4.1f);
         Assert.Equal(1, hero.ultimate.cooldownPhase);
         Assert.Empty(Object.FindObjectsOfType<GravityField>());
     }
@@ -245,6 +245,8 @@ public class VehicleTests : TestWorld
         Assert.InRange(picks.Count(b => b.name == "Wander"), 1800, 2200);
         Assert.InRange(picks.Count(b => b.name == "Powerup"), 800, 1200);
 
+        // VehicleAI.Update runs the behaviours only after its ground ray hits, which the stand-in's
+        // physics never reports; the same step is run here frame by frame.
         var update = typeof(VehicleAI).GetMethod("UpdateBehaviour", BindingFlags.Instance | BindingFlags.NonPublic);
         update.Invoke(ai, null);
         var target = ai.currentBehaviour.targets == AI.Behaviour.TargetList.Wander ? ai.wanderTargets[0] : ai.powerupTargets[0];
@@ -279,5 +281,95 @@ public class VehicleTests : TestWorld
         Network.Scene.DestroyNetworkObject(car.gameObject);
         Run(0.2f);
         Assert.True(floater == null);
+    }
+
+    [Fact]
+    public void AbilityTriggersOnlyWhenReadyAndOnlyTheOwnerCreatesTheEffect()
+    {
+        var copy = SpawnCar(2);
+        var ultimate = copy.GetComponent<Hero>().ultimate;
+
+        Assert.True(ultimate.Trigger());
+        Assert.False(ultimate.Trigger());
+        Run(3.1f);
+        Assert.False(ultimate.isEffectStarted);
+        Assert.False(ultimate.Trigger());
+
+        Assert.Empty(Object.FindObjectsOfType<GravityField>());
+        Assert.True(ultimate != null);
+    }
+
+    [Fact]
+    public void PaintedCarSpawnsWithItsPaintInTheChassisSlot()
+    {
+        var car = SpawnCar(1, MatchPlayerInfo.ControllerType.Player, GameData.Vehicles[0].customizations[0].id);
+
+        var chassis = car.hull.transform.Find("Chassis");
+        var body = Assert.Single(chassis.Cast<Transform>());
+        Assert.Equal("paint01(Clone)", body.name);
+        Assert.False(car.GetComponent<AttachmentHandler>().AttachObjectToSlot(new GameObject("Spoiler"), "Roof"));
+    }
+
+    [Fact]
+    public void CrownStaysWithAShieldedHolderAndAStunnedCarCannotTakeIt()
+    {
+        var holder = SpawnCar(1);
+        var other = SpawnCar(2);
+        mode.SpawnTagObject(Vector3.zero, false);
+        Run(0.1f);
+        EngineHost.Contact(Object.FindObjectOfType<VehicleTag>().GetComponent<Collider>(), BodyCollider(holder), ContactPhase.Enter);
+        Run(0.1f);
+
+        EngineHost.Contact(BodyCollider(other), BodyCollider(holder), ContactPhase.Enter);
+        Run(0.1f);
+        Assert.Same(holder, Object.FindObjectOfType<VehicleTag>().vehicle);
+
+        Run(3f);
+        var stun = other.body.gameObject.AddComponent<StunEffect>();
+        EngineHost.Contact(BodyCollider(other), BodyCollider(holder), ContactPhase.Enter);
+        Run(0.1f);
+        Assert.Same(holder, Object.FindObjectOfType<VehicleTag>().vehicle);
+
+        Object.Destroy(stun);
+        Run(0.1f);
+        EngineHost.Contact(BodyCollider(other), BodyCollider(holder), ContactPhase.Enter);
+        Run(0.2f);
+        Assert.Same(other, Object.FindObjectOfType<VehicleTag>().vehicle);
+    }
+
+    [Fact]
+    public void OnlyTheOwnerDestroysADamagedCar()
+    {
+        var copy = SpawnCar(2);
+
+        copy.body.GetComponent<DestroyableObject>().TakeDamage(150);
+        Run(0.1f);
+
+        Assert.Same(copy.gameObject, Network.Scene.Players[2]);
+    }
+
+    [Fact]
+    public void BehaviourWithoutTargetsClearsThePriorityTarget()
+    {
+        var bot = SpawnCar(9, MatchPlayerInfo.ControllerType.Bot);
+        var ai = bot.GetComponent<VehicleAI>();
+        ai.priorityTarget.Set(new GameObject("Old"));
+        var behaviour = GameData.Personality.behaviours[1].behaviour;
+
+        behaviour.OnStart(ai, bot);
+
+        Assert.False(ai.priorityTarget.IsSet());
+    }
+
+    [Fact]
+    public void OnlyTheLocalHumanGetsAScoreFloaterShowingItsGains()
+    {
+        SpawnCar(1);
+        SpawnCar(2);
+
+        Assert.Equal(3, Object.FindObjectsOfType<FloaterText>().Length);
+        mode.AddScore(1, 10);
+        mode.AddScore(2, 5);
+        Assert.Equal("+10", Object.FindObjectOfType<ScoreFloater>().scoreText.text);
     }
 }

@@ -62,8 +62,7 @@ public class Ability : NetworkComponent
 
         // A powerup is used up once its effect ends; the owner removes it from every peer. The
         // hero's ultimate stays for its next charge.
-        var hero = GetComponentInParent<Hero>();
-        if (IsLocalPlayer && (hero == null || hero.ultimate != this))
+        if (IsLocalPlayer && GetComponentInParent<Hero>().ultimate != this)
         {
             Network.Scene.DestroyNetworkObject(gameObject);
         }

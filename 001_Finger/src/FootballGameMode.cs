@@ -24,6 +24,7 @@ public class FootballGameMode : GameModeBase
 
     public TagIndicator tagIndicator;
     public GameObject tagObject;
+    public GameObject playerPrefab;
     public GameObject lobbyRoot;
     public GameObject leaderboard;
     public GameObject leaderboardItem;
@@ -113,6 +114,8 @@ public class FootballGameMode : GameModeBase
     public override void Start()
     {
         Instance = this;
+        // The car the lobby spawns; a tag match before this one left its own player prefab set.
+        Network.PlayerPrefabId = Network.Prefabs.GetPrefabId(playerPrefab);
         messageText.gameObject.SetActive(false);
         base.Start();
     }

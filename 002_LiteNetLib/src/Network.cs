@@ -418,21 +418,9 @@ public class Network : MonoBehaviour
         {
             Debug.Log("Peer connected: " + peer);
 
-            if (mode == NetworkMode.Server)
+            UpdateConnectionStatus();
+            if(mode == NetworkMode.Client)
             {
-                byte playerId = ++serverPlayerIdCounter;
-                peer.Tag = playerId;
-                var players = new List<byte>();
-                foreach (var connectedPeer in netManager)
-                {
-                    if (connectedPeer.Tag != null) players.Add((byte)connectedPeer.Tag);
-                }
-                var connectPacket = new ConnectInfo() { playerId = playerId, players = players.ToArray() };
-                peer.Send(Write(connectPacket), DeliveryMethod.ReliableOrdered);
-            }
-            else if(mode == NetworkMode.Client)
-            {
-                UpdateConnectionStatus();
                 reconnectDelay = 2;
             }
         };
@@ -441,7 +429,11 @@ public class Network : MonoBehaviour
         {
             Debug.Log("Peer disconnected: " + peer + " - " + disconnectInfo.Reason + ", " + disconnectInfo.SocketErrorCode);
             
-            if (mode == NetworkMode.Client)
+            if (mode == NetworkMode.Server)
+            {
+                LeaveServerSession(peer);
+            }
+            else if (mode == NetworkMode.Client)
             {
                 helloPacketAcks.Clear();
 
@@ -471,26 +463,32 @@ public class Network : MonoBehaviour
 
         eventListener.NetworkReceiveEvent += (fromPeer, dataReader, channel, deliveryMethod) =>
         {
-            if (mode == NetworkMode.Server)
-            {
-                // Relay to peers
-                foreach (var peer in netManager)
-                {
-                    if (peer != fromPeer)
-                    {
-                        peer.Send(dataReader.RawData, dataReader.UserDataOffset, dataReader.UserDataSize, deliveryMethod);
-                    }
-                }
-            }
+            bool wasInSession = fromPeer.Tag != null;
 
             try
             {
                 currentPacketDeliveryMethod = deliveryMethod;
                 packets.ReadAllPackets(dataReader, fromPeer);
             }
+            catch (ParseException) when (mode == NetworkMode.Server)
+            {
+                // The server reads only its own packets (FindSession, LeaveSessionPacket); the game's it relays.
+            }
             catch (Exception ex)
             {
                 Debug.LogError(ex.ToString());
+            }
+
+            if (mode == NetworkMode.Server && wasInSession && fromPeer.Tag != null)
+            {
+                // Relay to the other peers of the session
+                foreach (var peer in netManager)
+                {
+                    if (peer != fromPeer && peer.Tag != null)
+                    {
+                        peer.Send(dataReader.RawData, dataReader.UserDataOffset, dataReader.UserDataSize, deliveryMethod);
+                    }
+                }
             }
         };
 
@@ -559,6 +557,34 @@ public class Network : MonoBehaviour
             scene.SessionUpdated(packet.ids);
         }, () => new SessionUpdated());
 
+        if (mode == NetworkMode.Server)
+        {
+            // A peer joins the server's session with FindSession; the first one opens it for its join window.
+            packets.Subscribe<FindSession, NetPeer>((packet, peer) =>
+            {
+                if (sessionJoinWindow == 0)
+                {
+                    sessionCreateTime = SessionTime;
+                    sessionJoinWindow = packet.joinWindow;
+                }
+                byte playerId = ++serverPlayerIdCounter;
+                peer.Tag = playerId;
+                var players = new List<byte>();
+                foreach (var connectedPeer in netManager)
+                {
+                    if (connectedPeer.Tag != null) players.Add((byte)connectedPeer.Tag);
+                }
+                var connectPacket = new ConnectInfo() { playerId = playerId, players = players.ToArray(), serverTime = SessionTime, sessionCreateTime = sessionCreateTime };
+                peer.Send(Write(connectPacket), DeliveryMethod.ReliableOrdered);
+                if (sessionJoinWindow < 0)
+                {
+                    peer.Send(Write(new SessionReady() { timestamp = SessionTime }), DeliveryMethod.ReliableOrdered);
+                }
+            }, () => new FindSession());
+
+            packets.Subscribe<LeaveSessionPacket, NetPeer>((packet, peer) => LeaveServerSession(peer), () => new LeaveSessionPacket());
+        }
+
         packets.Subscribe<HelloPacket, NetPeer>((packet, peer) =>
         {
             if (!instance.connectedToSession)
@@ -588,6 +614,31 @@ public class Network : MonoBehaviour
             helloPacketAcks.Add(packet);
             Debug.Log("Got hello packet ack from: " + packet.playerId);
         }, () => new HelloPacketAck());
+    }
+
+    // Takes the peer out of the server's session and says Bye to the others; the session closes when empty.
+    private void LeaveServerSession(NetPeer peer)
+    {
+        if (peer.Tag == null)
+        {
+            return;
+        }
+
+        var bye = Write(new Bye() { playerId = (byte)peer.Tag });
+        peer.Tag = null;
+        bool empty = true;
+        foreach (var connectedPeer in netManager)
+        {
+            if (connectedPeer.Tag != null)
+            {
+                connectedPeer.Send(bye, DeliveryMethod.ReliableOrdered);
+                empty = false;
+            }
+        }
+        if (empty)
+        {
+            sessionJoinWindow = 0;
+        }
     }
 
     private void StartClient()
@@ -755,10 +806,17 @@ public class Network : MonoBehaviour
             statsTimer = 0;
         }
 
-        if (mode == NetworkMode.Local && sessionJoinWindow > 0 && Network.SessionTime > (sessionCreateTime + sessionJoinWindow))
+        if ((mode == NetworkMode.Local || mode == NetworkMode.Server) && sessionJoinWindow > 0 && Network.SessionTime > (sessionCreateTime + sessionJoinWindow))
         {
             sessionJoinWindow = -1;
-            scene.SessionReady(Network.SessionTime);
+            if (mode == NetworkMode.Server)
+            {
+                netManager.SendToAll(Write(new SessionReady() { timestamp = Network.SessionTime }), DeliveryMethod.ReliableOrdered);
+            }
+            else
+            {
+                scene.SessionReady(Network.SessionTime);
+            }
         }
     }
 

@@ -192,6 +192,7 @@ public class LinkService
             case UpdatePlayerName:
                 // The game sends it without waiting for a reply.
                 GetPlayer((string)message["PlayerId"]).Name = (string)message["FriendlyName"];
+                Console.WriteLine("ServerLink: player " + message["PlayerId"] + " is named " + message["FriendlyName"]);
                 Persist();
                 return null;
 
