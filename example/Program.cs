@@ -77,7 +77,15 @@ public static class Program
         {
             if (clock.Elapsed.TotalSeconds >= waitUntil && commands.TryDequeue(out var command))
             {
-                waitUntil = Run(command.Trim(), clock.Elapsed.TotalSeconds);
+                try
+                {
+                    waitUntil = Run(command.Trim(), clock.Elapsed.TotalSeconds);
+                }
+                catch (Exception e)
+                {
+                    // The engine logs an exception thrown by a tap's handler and goes on.
+                    UnityEngine.Debug.LogException(e);
+                }
             }
             if (EngineHost.QuitRequested) break;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using System.Reflection;
 using System.Threading;
 using Finger.Items;
 using Finger.Profile;
@@ -19,8 +18,7 @@ public class ArenaTests : TestWorld
 {
     public ArenaTests()
     {
-        // The arena's game mode then starts its initializer, which finds these managed objects.
-        typeof(Initializer).GetField("initialized", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+        // No initializer has run, so the arena's game mode starts one, which finds these.
         FootballArena.AddPrefabs();
         var managed = new GameObject("ManagedObjects");
         managed.SetActive(false);

@@ -46,6 +46,7 @@ public abstract class TestWorld : IDisposable
         ClearStatic(typeof(PlayerProfile), "local_");
         ClearStatic(typeof(PlayerProfile), "OnProfileInitObservers");
         ClearStatic(typeof(QuestToken), "QuestUpdateObservers");
+        ClearStatic(typeof(Initializer), "initialized");
         PlayerProfile.saveMethod = PlayerProfile.SaveMethod.Local;
         Network.playerId = 0;
     }

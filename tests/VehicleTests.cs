@@ -19,11 +19,6 @@ public class VehicleTests : TestWorld
 
     public VehicleTests()
     {
-        // The game mode starts its own initializer when none has run in this process.
-        typeof(Initializer).GetField("initialized", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
-        // The virtual buttons live as long as the process; a press from an earlier test must not count.
-        ((System.Collections.IDictionary)typeof(CrossPlatformInputManager).GetField("buttons", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
-
         new GameObject("NetworkScene").AddComponent<NetworkScene>();
         var network = Inactive<Network>("Network");
         network.mode = Network.NetworkMode.Local;

@@ -59,6 +59,13 @@ namespace UnityStandardAssets.CrossPlatformInput
             button.releasedFrame = Time.frameCount;
         }
 
+        // The host's new world starts with no axis or button held.
+        internal static void Reset()
+        {
+            axes.Clear();
+            buttons.Clear();
+        }
+
         public static bool GetButton(string name) => Button(name).pressed;
 
         public static bool GetButtonDown(string name) => Button(name).pressedFrame == Time.frameCount - 1;

@@ -86,6 +86,8 @@ namespace UnityEngine
             pendingSceneOps.Clear();
             Coroutines.running.Clear();
             GuiBoxes.Clear();
+            DG.Tweening.DOTween.KillAll();
+            UnityStandardAssets.CrossPlatformInput.CrossPlatformInputManager.Reset();
             Input.next.Clear();
             Input.down.Clear();
             Time.Reset();
