@@ -34,38 +34,38 @@ public static class FootballArena
 
     public static void Build()
     {
-        var scene = TagArena.Root("NetworkScene").AddComponent<NetworkScene>();
+        var scene = SceneBuilder.Root("NetworkScene").AddComponent<NetworkScene>();
         TagArena.SpawnPoints(2, 10);
         Goal("RedGoal", 0, new Vector3(0, 1, -30));
         Goal("BlueGoal", 1, new Vector3(0, 1, 30));
         TagArena.CameraRig();
 
-        var canvas = TagArena.Root("Canvas");
+        var canvas = SceneBuilder.Root("Canvas");
         canvas.AddComponent<RectTransform>();
         canvas.AddComponent<Canvas>();
-        var hud = TagArena.Node("HUD", canvas.transform);
-        var mode = TagArena.Root("FootballGameMode").AddComponent<FootballGameMode>();
-        mode.scoreText = TagArena.Label("Score", hud.transform, "");
-        mode.messageText = TagArena.Label("Message", hud.transform, "");
-        mode.resultText = TagArena.Label("Results", hud.transform, "");
-        mode.timerText = TagArena.Label("Timer", hud.transform, "");
-        mode.countdownText = TagArena.Label("Countdown", hud.transform, "");
+        var hud = SceneBuilder.Node("HUD", canvas.transform);
+        var mode = SceneBuilder.Root("FootballGameMode").AddComponent<FootballGameMode>();
+        mode.scoreText = SceneBuilder.Label("Score", hud.transform, "");
+        mode.messageText = SceneBuilder.Label("Message", hud.transform, "");
+        mode.resultText = SceneBuilder.Label("Results", hud.transform, "");
+        mode.timerText = SceneBuilder.Label("Timer", hud.transform, "");
+        mode.countdownText = SceneBuilder.Label("Countdown", hud.transform, "");
         mode.countdownText.gameObject.SetActive(false);
-        mode.pingText = TagArena.Label("Ping", hud.transform, "");
-        mode.networkStatsText = TagArena.Label("NetworkStats", hud.transform, "");
+        mode.pingText = SceneBuilder.Label("Ping", hud.transform, "");
+        mode.networkStatsText = SceneBuilder.Label("NetworkStats", hud.transform, "");
         mode.networkStatsText.gameObject.SetActive(false);
         TagArena.LevelSwitch(hud.transform);
 
         // The lobby: the players' rows, and the button that spawns the car, or after the session
         // starts the next one.
-        mode.lobbyRoot = TagArena.Node("Lobby", canvas.transform);
+        mode.lobbyRoot = SceneBuilder.Node("Lobby", canvas.transform);
         mode.lobbyRoot.SetActive(false);
-        mode.leaderboard = TagArena.Node("Leaderboard", mode.lobbyRoot.transform);
-        mode.leaderboardItem = TagArena.UIPrefab("LeaderboardItem");
-        TagArena.Child<TextMeshProUGUI>(mode.leaderboardItem, "Text");
+        mode.leaderboard = SceneBuilder.Node("Leaderboard", mode.lobbyRoot.transform);
+        mode.leaderboardItem = SceneBuilder.UIPrefab("LeaderboardItem");
+        SceneBuilder.Child<TextMeshProUGUI>(mode.leaderboardItem, "Text");
         // The button stays shown beside the lobby: the mode relabels it when the session ends.
-        var ok = TagArena.Button("Ok", canvas.transform, mode.OkButtonClicked);
-        TagArena.Label("Label", ok.transform, "OK");
+        var ok = SceneBuilder.Button("Ok", canvas.transform, mode.OkButtonClicked);
+        SceneBuilder.Label("Label", ok.transform, "OK");
         mode.okButton = ok.gameObject;
 
         mode.initializerPrefab = TagArena.InitializerPrefab();
@@ -76,7 +76,7 @@ public static class FootballArena
         mode.joinWindow = 60;
         scene.RegisterComponent(mode);
 
-        TagArena.ActivateRoots();
+        SceneBuilder.ActivateRoots();
     }
 
     /// <summary>
@@ -84,7 +84,7 @@ public static class FootballArena
     /// </summary>
     static void Goal(string name, int team, Vector3 position)
     {
-        var goal = TagArena.Trigger(TagArena.Root(name), position, new Vector3(12, 4, 2));
+        var goal = TagArena.Trigger(SceneBuilder.Root(name), position, new Vector3(12, 4, 2));
         goal.tag = "Target";
         goal.AddComponent<GoalZone>().team = team;
     }

@@ -1,7 +1,7 @@
-using System.Reflection;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using static SceneBuilder;
 
 /// <summary>
 /// The menu's prefabs built in code: the reward rows and display models of the items, the avatar
@@ -160,28 +160,8 @@ public static partial class GameData
         return model;
     }
 
-    static GameObject UIPrefab(string name)
-    {
-        var prefab = EngineHost.NewPrefab(name);
-        prefab.AddComponent<RectTransform>();
-        return prefab;
-    }
-
     static GameObject Child(GameObject parent, string name)
     {
         return VehiclePrefabs.Part(parent, name);
-    }
-
-    static T Child<T>(GameObject parent, string name) where T : Component
-    {
-        return VehiclePrefabs.Part(parent, name, typeof(T)).GetComponent<T>();
-    }
-
-    /// <summary>
-    /// What the editor does for a private [SerializeField] field.
-    /// </summary>
-    static void Set(Object target, string field, object value)
-    {
-        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
     }
 }

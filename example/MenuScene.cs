@@ -4,6 +4,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
+using static SceneBuilder;
 
 /// <summary>
 /// The menu scene (build index 0), built in code with the objects, components and references its
@@ -13,11 +14,9 @@ using UnityEngine.UI;
 public static class MenuScene
 {
     static GameObject managedObjects;
-    static readonly List<GameObject> roots = new List<GameObject>();
 
     public static void Build()
     {
-        roots.Clear();
         Root("Initializer").AddComponent<Initializer>().managedObjects = new[] { ManagedObjects() };
         Root("GameInit").AddComponent<GameInit>();
 
@@ -133,10 +132,7 @@ public static class MenuScene
         Button("AddChallenge", debug.transform, debug.AddChallenge);
         Button("CompleteChallenge", debug.transform, debug.CompleteChallenge);
 
-        foreach (var root in roots)
-        {
-            root.SetActive(true);
-        }
+        ActivateRoots();
     }
 
     /// <summary>
@@ -163,39 +159,5 @@ public static class MenuScene
         loader.info = GameData.Info;
         managedObjects.AddComponent<NetworkDebugger>();
         return managedObjects;
-    }
-
-    static GameObject Root(string name)
-    {
-        var go = new GameObject(name, typeof(RectTransform));
-        go.SetActive(false);
-        roots.Add(go);
-        return go;
-    }
-
-    static GameObject Node(string name, Transform parent)
-    {
-        var go = new GameObject(name, typeof(RectTransform));
-        go.transform.SetParent(parent, false);
-        return go;
-    }
-
-    static TextMeshProUGUI Label(string name, Transform parent, string text)
-    {
-        var label = Node(name, parent).AddComponent<TextMeshProUGUI>();
-        label.text = text;
-        return label;
-    }
-
-    static Button Button(string name, Transform parent, UnityAction onClick)
-    {
-        return Button(Node(name, parent), onClick);
-    }
-
-    static Button Button(GameObject go, UnityAction onClick)
-    {
-        var button = go.AddComponent<Button>();
-        button.onClick.AddListener(onClick);
-        return button;
     }
 }

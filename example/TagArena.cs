@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Reflection;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Audio;
@@ -7,6 +6,7 @@ using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UnityStandardAssets.CrossPlatformInput;
+using static SceneBuilder;
 
 /// <summary>
 /// The tag arena, built in code with the objects, components and references its scripts use, and
@@ -16,11 +16,8 @@ using UnityStandardAssets.CrossPlatformInput;
 /// </summary>
 public static class TagArena
 {
-    static readonly List<GameObject> roots = new List<GameObject>();
-
     public static void Build()
     {
-        roots.Clear();
         var scene = Root("NetworkScene").AddComponent<NetworkScene>();
         var spawns = SpawnPoints(4, 10);
 
@@ -211,23 +208,6 @@ public static class TagArena
         return row;
     }
 
-    internal static GameObject Root(string name)
-    {
-        var go = new GameObject(name);
-        go.SetActive(false);
-        roots.Add(go);
-        return go;
-    }
-
-    internal static void ActivateRoots()
-    {
-        foreach (var root in roots)
-        {
-            root.SetActive(true);
-        }
-        roots.Clear();
-    }
-
     /// <summary>
     /// Makes the object a trigger box of the given size at the given position.
     /// </summary>
@@ -238,53 +218,5 @@ public static class TagArena
         box.isTrigger = true;
         box.size = size;
         return go;
-    }
-
-    internal static GameObject Node(string name, Transform parent)
-    {
-        var go = new GameObject(name, typeof(RectTransform));
-        go.transform.SetParent(parent, false);
-        return go;
-    }
-
-    internal static TextMeshProUGUI Label(string name, Transform parent, string text)
-    {
-        var label = Node(name, parent).AddComponent<TextMeshProUGUI>();
-        label.text = text;
-        return label;
-    }
-
-    internal static Button Button(string name, Transform parent, UnityAction onClick)
-    {
-        return Button(Node(name, parent), onClick);
-    }
-
-    internal static Button Button(GameObject go, UnityAction onClick)
-    {
-        var button = go.AddComponent<Button>();
-        button.onClick.AddListener(onClick);
-        return button;
-    }
-
-    internal static GameObject UIPrefab(string name)
-    {
-        var prefab = EngineHost.NewPrefab(name);
-        prefab.AddComponent<RectTransform>();
-        return prefab;
-    }
-
-    internal static T Child<T>(GameObject parent, string name) where T : Component
-    {
-        var child = Node(name, parent.transform);
-        var component = child.GetComponent<T>();
-        return component != null ? component : child.AddComponent<T>();
-    }
-
-    /// <summary>
-    /// What the editor does for a private [SerializeField] field.
-    /// </summary>
-    static void Set(Object target, string field, object value)
-    {
-        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
     }
 }
