@@ -142,7 +142,7 @@ public class ArenaTests : TestWorld
     }
 
     [Fact]
-    public void FootballSpawnsFromTheLobbyScoresAGoalAndEndsInTheLobby()
+    public void FootballSpawnsFromTheLobbyScoresAGoalAndAnOwnGoalAndEndsInTheLobby()
     {
         Load("FootballArena");
         Object.FindObjectOfType<FootballGameMode>().joinWindow = 2;
@@ -157,6 +157,13 @@ public class ArenaTests : TestWorld
         Run(0.1f);
         Assert.Equal("GOAL!", Text("Canvas/HUD/Message"));
         Assert.Contains("<color=#0080ff>1</color>", Text("Canvas/HUD/Score"));
+
+        // An own goal, once the scored ball is gone, is a point for the other team.
+        Run(1.6f);
+        EngineHost.Contact(Collider("Ball(Clone)/Body"), Collider("BlueGoal"), ContactPhase.Enter);
+        Run(0.1f);
+        Assert.Equal("WRONG GOAL!", Text("Canvas/HUD/Message"));
+        Assert.Contains("<color=#ff4040>1</color> - <color=#0080ff>1</color>", Text("Canvas/HUD/Score"));
 
         RunUntil(() => GameObject.Find("Canvas/Lobby") != null);
         Assert.Equal("NEXT", Text("Canvas/Ok/Label"));

@@ -90,8 +90,8 @@ public class FootballGameMode : GameModeBase
     }
 
     /// <summary>
-    /// A team's score is its own players' goals minus the other team's own goals, so an own goal
-    /// lowers the scorer's opponents' total.
+    /// A team's score is its own players' goals plus the other team's own goals, so an own goal
+    /// counts as a point for the scorer's opponents.
     /// </summary>
     int GetTeamScore(int team)
     {
@@ -104,8 +104,8 @@ public class FootballGameMode : GameModeBase
             }
             else
             {
-                // points for their own team also count against this team
-                score -= stats.ownGoals;
+                // the other team's own goals count as points for this team
+                score += stats.ownGoals;
             }
         }
         return score;
