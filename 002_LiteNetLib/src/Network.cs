@@ -482,13 +482,7 @@ public class Network : MonoBehaviour
             if (mode == NetworkMode.Server && wasInSession && fromPeer.Tag != null)
             {
                 // Relay to the other peers of the session
-                foreach (var peer in netManager)
-                {
-                    if (peer != fromPeer && peer.Tag != null)
-                    {
-                        peer.Send(dataReader.RawData, dataReader.UserDataOffset, dataReader.UserDataSize, deliveryMethod);
-                    }
-                }
+                SendToSession(dataReader.RawData, dataReader.UserDataOffset, dataReader.UserDataSize, deliveryMethod, fromPeer);
             }
         };
 
@@ -626,19 +620,25 @@ public class Network : MonoBehaviour
 
         var bye = Write(new Bye() { playerId = (byte)peer.Tag });
         peer.Tag = null;
-        bool empty = true;
-        foreach (var connectedPeer in netManager)
-        {
-            if (connectedPeer.Tag != null)
-            {
-                connectedPeer.Send(bye, DeliveryMethod.ReliableOrdered);
-                empty = false;
-            }
-        }
-        if (empty)
+        if (!SendToSession(bye.Data, 0, bye.Length, DeliveryMethod.ReliableOrdered, null))
         {
             sessionJoinWindow = 0;
         }
+    }
+
+    // Sends to the peers in the server's session but one; returns whether any peer got it.
+    private bool SendToSession(byte[] data, int start, int length, DeliveryMethod method, NetPeer except)
+    {
+        bool sent = false;
+        foreach (var peer in netManager)
+        {
+            if (peer != except && peer.Tag != null)
+            {
+                peer.Send(data, start, length, method);
+                sent = true;
+            }
+        }
+        return sent;
     }
 
     private void StartClient()
