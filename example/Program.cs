@@ -108,7 +108,6 @@ public static class Program
         string[] words = command.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
         if (words.Length == 0) return now;
         string rest = words.Length > 1 ? words[1].Trim() : "";
-        GameObject target;
         switch (words[0])
         {
             case "screen":

@@ -52,14 +52,6 @@ public class ArenaTests : TestWorld
         Run(0.2f);
     }
 
-    static void Run(float seconds)
-    {
-        for (float t = 0; t < seconds - 0.001f; t += 0.1f)
-        {
-            EngineHost.Frame(0.1f);
-        }
-    }
-
     /// <summary>
     /// Runs frames in real time (sessions end by the clock) until the condition holds.
     /// </summary>

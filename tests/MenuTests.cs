@@ -73,14 +73,6 @@ public class MenuTests : TestWorld
         return Child(parent, name).AddComponent<T>();
     }
 
-    static void Run(float seconds)
-    {
-        for (float t = 0f; t < seconds; t += 0.1f)
-        {
-            EngineHost.Frame(0.1f);
-        }
-    }
-
     static void Click(Component button)
     {
         button.GetComponent<Button>().onClick.Invoke();

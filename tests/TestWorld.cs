@@ -56,6 +56,17 @@ public abstract class TestWorld : IDisposable
         type.GetField(field, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).SetValue(null, null);
     }
 
+    /// <summary>
+    /// Runs the engine's frames, 0.1 s each, for that long.
+    /// </summary>
+    protected static void Run(float seconds)
+    {
+        for (float t = 0; t < seconds - 0.001f; t += 0.1f)
+        {
+            EngineHost.Frame(0.1f);
+        }
+    }
+
     public void Dispose()
     {
         File.Delete(prefsPath);

@@ -65,14 +65,6 @@ public class VehicleTests : TestWorld
         return new GameObject(name).AddComponent<T>();
     }
 
-    static void Run(float seconds)
-    {
-        for (float t = 0; t < seconds - 0.001f; t += 0.1f)
-        {
-            EngineHost.Frame(0.1f);
-        }
-    }
-
     /// <summary>
     /// A player's car as every peer creates it: the player prefab of the game mode, built from the
     /// player's match info.
