@@ -154,6 +154,10 @@ public class VehicleTests : TestWorld
         joystick.OnPointerDown(new PointerEventData(null) { position = new Vector2(100, 100) });
         joystick.OnDrag(new PointerEventData(null) { position = new Vector2(40, 100) });
         Run(0.1f);
+        // A second finger that presses and lifts on the joystick leaves the first one steering.
+        joystick.OnPointerDown(new PointerEventData(null) { pointerId = 1, position = new Vector2(300, 100) });
+        joystick.OnPointerUp(new PointerEventData(null) { pointerId = 1, position = new Vector2(300, 100) });
+        Run(0.1f);
 
         Assert.Equal(-1, car.steer);
         Assert.Equal(1, car.throttle);

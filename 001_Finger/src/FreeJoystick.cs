@@ -78,7 +78,7 @@ public class FreeJoystick : MonoBehaviour, IPointerDownHandler, IPointerUpHandle
         }
         else
         {
-            if (phase == TouchPhase.Ended || phase == TouchPhase.Canceled)
+            if (touchId == currentTouchid && (phase == TouchPhase.Ended || phase == TouchPhase.Canceled))
             {
                 SetVisible(false);
                 currentTouchid = TouchIdNone;
