@@ -353,6 +353,24 @@ public class VehicleTests : TestWorld
     }
 
     [Fact]
+    public void WheelKeepsTheTrailOfItsSurfaceAndSwitchesItOnAnotherSurface()
+    {
+        var trail = SpawnCar(1).wheels[0].trail;
+        trail.trailPrefab = EngineHost.NewPrefab("Skid");
+        var mud = new GameObject("Mud").AddComponent<SurfaceInfo>();
+        mud.trailPrefab = EngineHost.NewPrefab("MudTrail");
+        var road = new GameObject("Road").AddComponent<SurfaceInfo>();
+
+        trail.StartTrail(mud);
+        var mudTrail = trail.transform.Find("MudTrail(Clone)");
+        trail.StartTrail(mud);
+        Assert.Same(trail.transform, mudTrail.parent);
+        trail.StartTrail(road);
+        Assert.Null(mudTrail.parent);
+        Assert.NotNull(trail.transform.Find("Skid(Clone)"));
+    }
+
+    [Fact]
     public void OnlyTheLocalHumanGetsAScoreFloaterShowingItsGains()
     {
         SpawnCar(1);

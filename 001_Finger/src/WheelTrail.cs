@@ -32,7 +32,7 @@ public class WheelTrail : MonoBehaviour
 	{
 		if (trail != null)
 		{
-			if (trailPrefab != GetSurfaceTrailPrefab(surfaceInfo))
+			if (GetSurfaceTrailPrefab(surface) != GetSurfaceTrailPrefab(surfaceInfo))
 			{
 				if (!EndTrail()) //end current trail, will end on the next frame; don't start one already if it wont
 	    	 		return;
