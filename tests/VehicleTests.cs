@@ -371,6 +371,26 @@ public class VehicleTests : TestWorld
     }
 
     [Fact]
+    public void GhostPhaseStartedAgainStillEndsOnTheCarsOwnLayer()
+    {
+        var car = new GameObject("Car");
+        car.SetActive(false);
+        var body = new GameObject("Body");
+        body.transform.SetParent(car.transform);
+        body.AddComponent<BoxCollider>();
+        body.layer = LayerMask.NameToLayer("Vehicle");
+        var spawn = car.AddComponent<SpawnHandler>();
+        spawn.ignoreLayers = new string[0];
+        car.SetActive(true);
+        Run(1f);
+        Assert.Equal(LayerMask.NameToLayer("PhasingVehicle"), body.layer);
+
+        spawn.BeginGhost(1);
+        Run(2.1f);
+        Assert.Equal(LayerMask.NameToLayer("Vehicle"), body.layer);
+    }
+
+    [Fact]
     public void OnlyTheLocalHumanGetsAScoreFloaterShowingItsGains()
     {
         SpawnCar(1);

@@ -64,8 +64,9 @@ public class SpawnHandler : MonoBehaviour
         foreach (var col in root.GetComponentsInChildren<Collider>())
         {
             // Remembers each collider's layer so it can be restored after phasing; colliders added
-            // during the phase are not restored.
-            originalMask[col] = col.gameObject.layer;
+            // during the phase are not restored, and one already phasing keeps its remembered layer.
+            if (col.gameObject.layer != LayerMask.NameToLayer(ghostLayer))
+                originalMask[col] = col.gameObject.layer;
             col.gameObject.layer = LayerMask.NameToLayer(ghostLayer);
         }
 
