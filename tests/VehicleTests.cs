@@ -391,6 +391,18 @@ public class VehicleTests : TestWorld
     }
 
     [Fact]
+    public void FadeOutDuringTheFadeInCoversTheScreen()
+    {
+        var image = UIFadeTransition.Instance.image;
+
+        UIFadeTransition.Instance.TransitionOut();
+        Run(0.5f);
+
+        Assert.True(image.gameObject.activeSelf);
+        Assert.Equal(1, image.color.a);
+    }
+
+    [Fact]
     public void OnlyTheLocalHumanGetsAScoreFloaterShowingItsGains()
     {
         SpawnCar(1);

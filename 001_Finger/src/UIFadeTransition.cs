@@ -14,6 +14,7 @@ public class UIFadeTransition : MonoBehaviour
     public static UIFadeTransition Instance = null;
     private Color clearColor;
 	private Color solidColor;
+    private Tweener fadeIn;
 	private void Awake() {
         clearColor = new Color(image.color.r, image.color.g, image.color.b, 0f);
         solidColor = new Color(image.color.r, image.color.g, image.color.b, 1f);
@@ -24,7 +25,9 @@ public class UIFadeTransition : MonoBehaviour
 
     public Tweener TransitionOut()
     {
-        // Starts fully clear so the fade always begins from the same point, even mid-transition.
+        // Starts fully clear so the fade always begins from the same point, even mid-transition;
+        // a fade-in still running is stopped so it does not hide the image.
+        fadeIn.Kill();
         image.color = clearColor;
 
         image.gameObject.SetActive(true);
@@ -37,7 +40,7 @@ public class UIFadeTransition : MonoBehaviour
         image.color = solidColor;
 
         image.gameObject.SetActive(true);
-        return image.DOFade(0f, duration).OnComplete(() => {
+        return fadeIn = image.DOFade(0f, duration).OnComplete(() => {
             image.gameObject.SetActive(false);
         });
     }
