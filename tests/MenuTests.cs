@@ -177,6 +177,19 @@ public class MenuTests : TestWorld
         Assert.Equal(2, Profile.Inventory.Count<QuestToken>());
     }
 
+    [Fact]
+    public void RewardRowFitsAVehicleModelTurnedHalfAround()
+    {
+        BuildMenu();
+        var vehicle = GameData.Vehicles[1];
+        vehicle.itemPrefab.transform.GetChild(0).localRotation = Quaternion.Euler(0, 0, 180);
+
+        menu.rewardView.Open(Profile, new[] { new BattleReward { asset = vehicle, amount = 1 } });
+
+        var model = menu.rewardView.rewardList.GetChild(0).Find("Model").GetChild(0);
+        Assert.Equal(50, model.localScale.x);
+    }
+
     // The debug panel
 
     [Fact]

@@ -66,7 +66,7 @@ public class ChildMeshFitter : MonoBehaviour
 				float maxSize = 0f;
 				maxChildSize.TryGetValue(meshFilter.transform.parent, out maxSize);
 
-				float currentSize = Mathf.Max(meshSize.x, meshSize.y);
+				float currentSize = Mathf.Max(Mathf.Abs(meshSize.x), Mathf.Abs(meshSize.y));
 				if (currentSize > maxSize)
 				{
 					// Dividing by the child's own scale keeps its existing local scale in account
