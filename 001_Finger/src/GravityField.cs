@@ -52,7 +52,9 @@ public class GravityField : NetworkComponent
 
         foreach(Rigidbody rb in capturedBodies) {
             // Drag is set to 0, not restored to whatever it was before capture.
-            rb.drag = 0;
+            if (rb != null) {
+                rb.drag = 0;
+            }
         }
 
         transform.DOScale(0, shrinkDuration).OnComplete(()=> {
@@ -116,9 +118,10 @@ public class GravityField : NetworkComponent
                 }
             }
 
-            // Bodies that left the sphere this frame get drag 0 and are forgotten.
+            // Bodies that left the sphere this frame get drag 0 and are forgotten; destroyed ones
+            // are only forgotten.
             foreach(Rigidbody rb in capturedBodies) {
-                if (!overlapBodies.Contains(rb)) {
+                if (rb != null && !overlapBodies.Contains(rb)) {
                     rb.drag = 0;
                 }
             }
