@@ -245,9 +245,9 @@ public class VehicleAI : NetworkComponent
 			// Aims half a second ahead of a moving target along its current velocity.
 			agent.destination = currentTarget.body.position + currentTarget.body.velocity * 0.5f;
 		}
-		else
+		else if (currentTarget.IsSet())
 		{
-			// Assumes the target has been set; an empty target has no game object here.
+			// An empty target keeps the last destination.
 			agent.destination = currentTarget.gameObject.transform.position;
 		}
 
