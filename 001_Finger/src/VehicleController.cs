@@ -436,7 +436,7 @@ public class VehicleController : NetworkComponent
             weelsForce = body.transform.TransformVector(weelsForce);
             // wallClimbing 0 keeps the push flat; 1 keeps the full tilted push along the nose.
             weelsForce = Vector3.Lerp(Vector3.ProjectOnPlane(weelsForce, Vector3.up), weelsForce, wallClimbing.value);
-            body.AddForceAtPosition(weelsForce, body.worldCenterOfMass + body.transform.InverseTransformVector(forceOffset), ForceMode.Acceleration);
+            body.AddForceAtPosition(weelsForce, body.worldCenterOfMass + body.transform.TransformVector(forceOffset), ForceMode.Acceleration);
 		}
 
 		foreach (var wheel in wheels)
