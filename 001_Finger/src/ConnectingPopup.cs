@@ -86,6 +86,7 @@ public class ConnectingPopup : MonoBehaviour
         }
         else if (connectionStatus == Network.NetworkConnectionStatus.Connected)
         {
+            title.text = "Online";
             MessageText = "Connected!";
             ShowSpinner = false;
             goToStoreButton.SetActive(false);
