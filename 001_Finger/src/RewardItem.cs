@@ -104,8 +104,7 @@ public class RewardItemFame : RewardItem
 
         DOTween.To(() => amountCounter, (x) =>
         {
-            // Reads the counter before it is updated, so each frame shows the value from the
-            // previous step.
+            amountCounter = x;
             var fameAmount = oldAmount + amountCounter;
             int currentLevel = GameInfo.Instance.FameToRank(Mathf.FloorToInt(fameAmount));
 
@@ -116,7 +115,6 @@ public class RewardItemFame : RewardItem
             var progress = (fameAmount - lastRequired) / (nextRequired - lastRequired);
 
             progressImage.rectTransform.sizeDelta = new Vector2(progress * progressSize.x, progressSize.y);
-            amountCounter = x;
             amountText.text = (Mathf.RoundToInt(fameAmount - lastRequired)).ToString() + " / " + (Mathf.RoundToInt(nextRequired - lastRequired)).ToString();
 
             // The gained label is not updated until at least one whole point has been counted.
@@ -266,8 +264,7 @@ public class RewardItemXP : RewardItem
 
         DOTween.To(() => amountCounter, (x) =>
         {
-            // The counter is read before it is assigned, so the displayed values trail the tween
-            // by one step.
+            amountCounter = x;
             var gameExp = oldAmount + amountCounter;
             int currentLevel = Mathf.FloorToInt(battlePass.GetLevel(gameExp));
 
@@ -281,7 +278,6 @@ public class RewardItemXP : RewardItem
                 progressImage.fillAmount = progress;
 
             progressImage.rectTransform.sizeDelta = new Vector2(progress * progressSize.x, progressSize.y);
-            amountCounter = x;
             amountText.text = (Mathf.RoundToInt(oldAmount - lastRequired + amountCounter)).ToString() + " / " + (Mathf.RoundToInt(nextRequired - lastRequired)).ToString();
 
             if (x >= 1f || x <= -1f)
