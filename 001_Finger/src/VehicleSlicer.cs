@@ -35,7 +35,7 @@ public class VehicleSlicer : MonoBehaviour
 			sliceRoot.transform.parent = model.transform.parent;
 			sliceRoot.transform.localPosition = Vector3.zero;
 
-			foreach (var result in Slice(model, model.transform.position, Vector3.forward))
+			foreach (var result in Slice(model, model.transform.position, Vector3.forward) ?? new GameObject[0])
 			{
 				// A half that splits again is replaced by its two pieces; a half that does not
 				// split is kept whole.
