@@ -70,6 +70,7 @@ public class CameraSeeThroughTarget : MonoBehaviour
                 {
                     if (renderers[i])
                     {
+                        Destroy(renderers[i].sharedMaterial);
                         renderers[i].material = originalMaterials[i];
                     }
                 }
@@ -96,7 +97,7 @@ public class CameraSeeThroughTarget : MonoBehaviour
                     renderers [i].material = new Material(hiddenMaterial);
                     // Copies the original's properties so the hidden copy keeps its colours and
                     // textures.
-                    renderers [i].material.CopyPropertiesFromMaterial(originalMaterials [i]);
+                    renderers [i].sharedMaterial.CopyPropertiesFromMaterial(originalMaterials [i]);
                 }
             }
         }
