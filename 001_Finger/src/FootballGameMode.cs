@@ -45,6 +45,7 @@ public class FootballGameMode : GameModeBase
     bool sessionActive = true;
     int sessionEndTime = 0;
     int roundStartTime = 0;
+    Vector3 messageScale;
 
     Dictionary<byte, PlayerStats> playerStats = new Dictionary<byte, PlayerStats>();
 
@@ -117,6 +118,7 @@ public class FootballGameMode : GameModeBase
         // The car the lobby spawns; a tag match before this one left its own player prefab set.
         Network.PlayerPrefabId = Network.Prefabs.GetPrefabId(playerPrefab);
         messageText.gameObject.SetActive(false);
+        messageScale = messageText.transform.localScale;
         base.Start();
     }
 
@@ -279,7 +281,7 @@ public class FootballGameMode : GameModeBase
         messageText.gameObject.SetActive(true);
         messageText.text = text;
 
-        Vector3 startScale = messageText.transform.localScale;
+        Vector3 startScale = messageScale;
 
         // The first 0.5 s scales the text up from zero with an overshoot ease.
         float timer = 0.5f;
