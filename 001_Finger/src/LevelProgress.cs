@@ -17,8 +17,8 @@ public class LevelProgress : MonoBehaviour
         float targetX = minX + p * (maxX - minX);
 
         var cp = rt.anchoredPosition;
-        // Every call animates from minX, so the bar restarts from empty.
-        currentX = minX;
+        // Every call animates from where the bar is now.
+        currentX = cp.x;
         DOTween.To(x =>
             {
                 rt.anchoredPosition = new Vector2(x, cp.y);
