@@ -92,16 +92,16 @@ public class FollowBody : MonoBehaviour
             // about 6% of the gap.
             transform.position = Vector3.Lerp(transform.position, dest, deltaTime * moveSpeed);
 
+            Vector3 modifiedVelocity = body.velocity;
+
+            modifiedVelocity.Scale(velocityZoom);
+            // smoothedZoom is shared by all children and lerped once per frame.
+            smoothedZoom = Mathf.Lerp(smoothedZoom, modifiedVelocity.magnitude, deltaTime * zoomSpeed);
+
             for (int i = 0; i < transform.childCount; i++)
             {
                 Vector3 localPos = childOffsets[i];
                 
-                Vector3 modifiedVelocity = body.velocity;
-
-                modifiedVelocity.Scale(velocityZoom);
-                // smoothedZoom is shared by all children and re-lerped once per child, so more
-                // children make it converge faster.
-                smoothedZoom = Mathf.Lerp(smoothedZoom, modifiedVelocity.magnitude, deltaTime * zoomSpeed);
                 // A child sitting at the rig origin has a zero normalized offset and never moves.
                 localPos += localPos.normalized * smoothedZoom;
 
