@@ -315,6 +315,31 @@ public class BackendTests : TestWorld, IDisposable
     }
 
     [Fact]
+    public void PeerJoiningLaterGetsTheCarBackFromThePitWithoutItsPowerup()
+    {
+        StartBackend();
+        StartGame();
+        using var other = new Instance(link.Port);
+        LoadArena("TagArena");
+        Until(() => Network.IsConnectedToSession && Network.Scene.LocalPlayer != null);
+
+        // The car takes a powerup and falls into the pit with it; it comes back without it.
+        var car = Network.Scene.LocalPlayer;
+        var body = car.GetComponent<VehicleController>().body.GetComponent<Collider>();
+        var pickup = UnityEngine.Object.FindObjectOfType<Collectible>().GetComponent<Collider>();
+        Until(() =>
+        {
+            EngineHost.Contact(pickup, body, ContactPhase.Enter);
+            return car.GetComponent<Hero>().powerup.component != null;
+        });
+        EngineHost.Contact(UnityEngine.Object.FindObjectOfType<KillTrigger>().GetComponent<Collider>(), body, ContactPhase.Enter);
+        Until(() => Network.Scene.LocalPlayer != null && Network.Scene.LocalPlayer != car);
+
+        other.EnterTagArena();
+        Until(() => other.Output.Contains("Player joined: " + Network.playerId + "\n"));
+    }
+
+    [Fact]
     public void FootballGoalShowsOnTheOtherInstance()
     {
         StartBackend();

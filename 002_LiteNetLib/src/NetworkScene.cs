@@ -641,15 +641,21 @@ public class NetworkScene : MonoBehaviour
         {
             // Serialize the most up-to-date data
             netDataWriter.Reset();
+            var found = true;
             foreach (var netCompId in createPacket.componentIds)
             {
                 if (!componentsById.TryGetValue(netCompId, out var component))
                 {
                     Debug.LogError("Owned network component " + netCompId + " not found");
-                    return;
+                    found = false;
+                    break;
                 }
 
                 component.SerializeCreate(netDataWriter);
+            }
+            if (!found)
+            {
+                continue;
             }
             createPacket.data = netDataWriter.CopyData();
 
