@@ -693,15 +693,16 @@ public class NetworkScene : MonoBehaviour
                 netDataWriter.Put(component.id);
                 component.Serialize(netDataWriter);
                 component.networkBitsDirty = 0;
-                if (netDataWriter.Length == posBefore)
+                if (netDataWriter.Length == posBefore + sizeof(int))
                 {
                     netDataWriter.SetPosition(netDataWriter.Length - sizeof(int));
                 }
                 else if (channel == DeliveryMethod.Unreliable)
                 {
-                    if (netDataWriter.Length + componentDataWriter.Length + sizeof(int) >= 506)
+                    if (netDataWriter.Length >= 506)
                     {
                         Debug.Log("Update packet too big, can't send everything...");
+                        netDataWriter.SetPosition(posBefore);
                         break;
                     }
                 }
