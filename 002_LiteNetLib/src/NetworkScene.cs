@@ -470,7 +470,7 @@ public class NetworkScene : MonoBehaviour
         if (serializeParameters != null)
         {
             serializeParameters(componentDataWriter);
-            componentDataReader.SetSource(componentDataWriter.Data);
+            componentDataReader.SetSource(componentDataWriter);
             createdObject = Network.Prefabs.InstantiatePrefab(prefabId, position, rotation, componentDataReader, parent != null ? parent.transform : null);
         }
         else
