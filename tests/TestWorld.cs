@@ -1,5 +1,6 @@
 using Finger.Profile;
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using UnityEngine;
@@ -12,10 +13,24 @@ public abstract class TestWorld : IDisposable
 {
     readonly string prefsPath = Path.Combine(Path.GetTempPath(), "prefs-" + Guid.NewGuid().ToString("N") + ".txt");
 
+    /// <summary>
+    /// The exceptions the engine logged since the test began, as it logs one that a message throws.
+    /// </summary>
+    protected readonly List<string> Exceptions = new List<string>();
+
     protected TestWorld()
     {
         EngineHost.PlayerPrefsPath = prefsPath;
+        Application.logMessageReceived += CollectException;
         Start();
+    }
+
+    void CollectException(string condition, string stackTrace, LogType type)
+    {
+        if (type == LogType.Exception)
+        {
+            Exceptions.Add(condition + " " + stackTrace);
+        }
     }
 
     /// <summary>
@@ -69,6 +84,7 @@ public abstract class TestWorld : IDisposable
 
     public void Dispose()
     {
+        Application.logMessageReceived -= CollectException;
         File.Delete(prefsPath);
     }
 }

@@ -31,7 +31,7 @@ public static class NetworkUtils
     /// <summary>
     /// Quantizes the components of a vector.
     /// </summary>
-    public static void Quantize(this Vector2 vec)
+    public static void Quantize(ref this Vector2 vec)
     {
         vec.x = UnQuantize(Quantize(vec.x));
         vec.y = UnQuantize(Quantize(vec.y));
@@ -40,7 +40,7 @@ public static class NetworkUtils
     /// <summary>
     /// Quantizes the components of a vector.
     /// </summary>
-    public static void Quantize(this Vector3 vec)
+    public static void Quantize(ref this Vector3 vec)
     {
         vec.x = UnQuantize(Quantize(vec.x));
         vec.y = UnQuantize(Quantize(vec.y));
@@ -314,6 +314,15 @@ public static class NetworkUtils
             writer.Put((byte)((bits & 127u) | 128u));
             writer.Put((byte)((bits >> 7 & 127u) | 128u));
             writer.Put((byte)(bits >> 14 & 127u));
+        }
+        else
+        {
+            while (bits > 127u)
+            {
+                writer.Put((byte)((bits & 127u) | 128u));
+                bits >>= 7;
+            }
+            writer.Put((byte)bits);
         }
     }
 

@@ -27,6 +27,9 @@ public class SyncTransform : MonoBehaviour {
 	// Use this for initialization
 	void Start () {
 
+        if (target == null)
+            return;
+
         targetBody = target.GetComponent<Rigidbody2D>();
 
         if (targetBody != null)
