@@ -340,6 +340,22 @@ public class BackendTests : TestWorld, IDisposable
     }
 
     [Fact]
+    public void SecondServerAPILeavesTheFirstOnesLinkAlone()
+    {
+        StartBackend();
+        StartGame();
+        Until(() => ServerLink.Instance.IsConnected);
+
+        var second = new GameObject("ServerAPI").AddComponent<ServerAPI>();
+        Run(0.2f);
+        UnityEngine.Object.Destroy(second.gameObject);
+        Run(0.2f);
+
+        Assert.Empty(Exceptions);
+        Assert.True(ServerLink.Instance.IsConnected);
+    }
+
+    [Fact]
     public void FootballGoalShowsOnTheOtherInstance()
     {
         StartBackend();

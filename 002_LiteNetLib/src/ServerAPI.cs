@@ -89,11 +89,11 @@ public class ServerAPI : MonoBehaviour {
     }
 
     void LateUpdate() {
-        link.ProcessMessages();
+        link?.ProcessMessages();
     }
 
     void OnDestroy() {
-        link.Disconnect();
+        link?.Disconnect();
     }
 
     int reconnectDelay = 0;
