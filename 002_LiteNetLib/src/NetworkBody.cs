@@ -215,8 +215,7 @@ public class NetworkBody : NetworkComponent
         // stop the move at colliders.
         var pushVector = predictedState.position + oldVelocity * limit - myBody.position;
         var magnitude = pushVector.magnitude;
-        // When pushVector is zero this divides by zero and direction becomes NaN.
-        var direction = pushVector / magnitude;
+        var direction = pushVector.normalized;
         RaycastHit sweepHit;
         if (myBody.SweepTest(direction, out sweepHit, magnitude))
         {

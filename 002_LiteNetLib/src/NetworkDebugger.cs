@@ -33,7 +33,7 @@ public class NetworkDebugger : MonoBehaviour, INetLogger
     {
         // Newest lines go on top; cutting at 5000 characters drops the oldest tail, possibly
         // mid-line.
-        log = str + "\n" + log;
+        log = string.Format(str, args) + "\n" + log;
         if (log.Length > 5000)
         {
             log = log.Substring(0, 5000);

@@ -105,7 +105,7 @@ public class NetworkPrefabs
 
     public bool IsValid(int id)
     {
-        return id < prefabs.Count || generators.ContainsKey(id);
+        return (id >= 0 && id < prefabs.Count) || generators.ContainsKey(id);
     }
 
     public string GetName(int index)
