@@ -296,7 +296,7 @@ public class BackendTests : TestWorld, IDisposable
         byte otherId = OtherPlayer();
         var otherCar = Network.Scene.Players[otherId];
         var otherBody = otherCar.GetComponent<VehicleController>().body;
-        Until(() => other.Output.Contains("Player joined: " + Network.playerId));
+        Until(() => other.Output.Contains("Player joined: " + Network.playerId + "\n"));
 
         // The other car sits on the crown until the crown is out of its spawn time and moves onto
         // that car; the other instance, now holding it, scores.
