@@ -374,18 +374,34 @@ public class BackendTests : TestWorld, IDisposable
         other.Command("click Ok");
         Until(() => OtherPlayer() != 0);
 
-        var ball = UnityEngine.Object.FindObjectOfType<Football>().GetComponentInChildren<Collider>();
-        EngineHost.Contact(ball, GameObject.Find("RedGoal").GetComponent<Collider>(), ContactPhase.Enter);
-        Assert.Contains("#0080ff>1<", mode.scoreText.text);
-        int frames = 0;
-        Until(() =>
+        void Score(string goal)
         {
-            if (frames++ % 50 == 0)
+            // The scored ball stays for 1.5 s next to its replacement.
+            Until(() => UnityEngine.Object.FindObjectsOfType<Football>().Length == 1);
+            var ball = UnityEngine.Object.FindObjectOfType<Football>().GetComponentInChildren<Collider>();
+            EngineHost.Contact(ball, GameObject.Find(goal).GetComponent<Collider>(), ContactPhase.Enter);
+        }
+        void UntilTheOtherShows(string score)
+        {
+            int frames = 0;
+            Until(() =>
             {
-                other.Command("screen");
-            }
-            return other.Output.Split('\n').Any(line => line.StartsWith("Canvas/HUD/Score") && line.Contains("#ff4040>0</color> - <color=#0080ff>1<"));
-        });
+                if (frames++ % 50 == 0)
+                {
+                    other.Command("screen");
+                }
+                return other.Output.Split('\n').Any(line => line.StartsWith("Canvas/HUD/Score") && line.Contains(score));
+            });
+        }
+
+        Score("RedGoal");
+        Assert.Contains("#0080ff>1<", mode.scoreText.text);
+        UntilTheOtherShows("#ff4040>0</color> - <color=#0080ff>1<");
+
+        // Another goal, then an own goal: the other instance reads both counts of every update.
+        Score("RedGoal");
+        Score("BlueGoal");
+        UntilTheOtherShows("#ff4040>1</color> - <color=#0080ff>2<");
     }
 
     [Fact]
