@@ -33,6 +33,15 @@ public class ItemsTests : TestWorld
 
         Assert.True(inventory.Subtract(Coins(30)));
         Assert.False(inventory.HasItem("coin"));
+
+        // Taken by id, the observers hear of it whether the entry stays or goes.
+        inventory.Add(Coins(30), 1, 100);
+        int updates = 0;
+        inventory.OnInventoryUpdateObservers += id => updates++;
+        Assert.True(inventory.Subtract("coin", 10));
+        Assert.True(inventory.Subtract("coin", 20));
+        Assert.False(inventory.HasItem("coin"));
+        Assert.Equal(2, updates);
     }
 
     [Fact]

@@ -186,9 +186,13 @@ namespace Finger.Items
                     entries.Remove(entry);
                     entry.OnDestroy();
 
+                    OnInventoryUpdateObservers?.Invoke(id);
+
                     return true;
                 }
             }
+
+            OnInventoryUpdateObservers?.Invoke(id);
 
             return true;
         }
