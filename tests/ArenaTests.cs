@@ -106,16 +106,29 @@ public class ArenaTests : TestWorld
         Assert.Equal(PlayerProfile.local.Name, Network.Scene.LocalPlayer.name);
     }
 
-    [Fact]
-    public void TagMatchEndShowsResultsThenSavedRewardsThenTheMenu()
+    /// <summary>
+    /// A one-second tag match, with a challenge that counts matches, played to its result screen;
+    /// the other players score 10 and this one nothing.
+    /// </summary>
+    static void PlayShortTagMatch(int otherPlayers)
     {
         GameData.Quests[0].AddToInventory(PlayerProfile.local.Inventory, 1);
         Load("TagArena");
         TagGameMode.Instance.sessionLength = 1;
         Connect();
+        for (byte id = 2; id < 2 + otherPlayers; id++)
+        {
+            TagGameMode.Instance.Match.SetPlayer(new MatchPlayerInfo { playerId = id, name = "Bot" + id, vehicle = "vehicle01", score = 10 });
+        }
 
         RunUntil(() => GameObject.Find("Canvas/MatchResultScreen(Clone)") != null);
         Run(0.1f);
+    }
+
+    [Fact]
+    public void TagMatchEndShowsResultsThenSavedRewardsThenTheMenu()
+    {
+        PlayShortTagMatch(0);
         Assert.Equal("RESULTS", Text("Canvas/MatchResultScreen(Clone)/Title"));
         Assert.Equal("1st", Text("Canvas/MatchResultScreen(Clone)/Results/MatchResultItem(Clone)/Placement"));
         Assert.Equal(1, PlayerProfile.local.Inventory.GetItem<QuestToken>("quest_matches").CurrentProgress);
@@ -131,6 +144,14 @@ public class ArenaTests : TestWorld
         Restart();
         Assert.Equal(50, GameData.Fame.Count(PlayerProfile.local.Inventory));
         Assert.Equal(2, BattlePass.Current.Count(PlayerProfile.local.Inventory));
+    }
+
+    [Fact]
+    public void TagMatchCountsForALocalPlayerPlacedBelowTheTopThree()
+    {
+        PlayShortTagMatch(3);
+        Assert.Equal(3, GameObject.Find("Canvas/MatchResultScreen(Clone)/Results").transform.childCount);
+        Assert.Equal(1, PlayerProfile.local.Inventory.GetItem<QuestToken>("quest_matches").CurrentProgress);
     }
 
     [Fact]

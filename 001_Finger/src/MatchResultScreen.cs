@@ -58,20 +58,18 @@ public class MatchResultScreen : MonoBehaviour
         int placement = 1;
         foreach (var player in match.PlayersByScore)
         {
-            var item = Instantiate(itemPrefab, resultList);
-            // Rows are staggered 0.2 s apart: 1st at 0.2 s, 2nd at 0.4 s, 3rd at 0.6 s.
-            item.AnimateResult(player, placement, placement * 0.2f);
-            // Match events fire only when the local player is in the top three, since the loop
-            // stops after three rows.
+            // Only the top three get a row; the local player's match events fire at any placement.
+            if (placement <= 3)
+            {
+                var item = Instantiate(itemPrefab, resultList);
+                // Rows are staggered 0.2 s apart: 1st at 0.2 s, 2nd at 0.4 s, 3rd at 0.6 s.
+                item.AnimateResult(player, placement, placement * 0.2f);
+            }
             if (player.playerId == Network.playerId)
             {
                 TriggerEvents(placement);
             }
             placement++;
-            if (placement > 3)
-            {
-                break;
-            }
         }
 
         AnimatePageIn();
