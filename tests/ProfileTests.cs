@@ -61,6 +61,15 @@ public class ProfileTests : TestWorld
     }
 
     [Fact]
+    public void ResetOfAnotherIdSavesThatProfileAndLoadsNoLocalOne()
+    {
+        PlayerProfile.Reset("other");
+
+        Assert.True(PlayerPrefs.HasKey("other"));
+        Assert.False(PlayerPrefs.HasKey(PlayerProfile.LocalID));
+    }
+
+    [Fact]
     public void ClearAllForgetsEveryProfileAndTheLocalId()
     {
         var old = PlayerProfile.local;

@@ -176,7 +176,7 @@ namespace Finger.Profile
             }
             else
             {
-                Debug.LogWarning("Local player NOT set as " + local.PlayerId);
+                Debug.LogWarning("Local player NOT set as " + myProfile.PlayerId);
             }
         }
 
