@@ -13,7 +13,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// The menu's jobs: the challenges screen, the debug panel and the result popup.
+/// The menu's jobs: the challenges screen, the debug panel, the item labels and the result popup.
 /// </summary>
 public class MenuTests : TestWorld
 {
@@ -341,6 +341,23 @@ public class MenuTests : TestWorld
         Restart();
         Assert.NotEqual(id, Profile.PlayerId);
         Assert.Equal(0, GameData.BattlePass.Count(Profile.Inventory));
+    }
+
+    // The item labels
+
+    [Fact]
+    public void CoinsLabelFollowsTheInventoryUntilItGoesWithItsScene()
+    {
+        var label = new GameObject("Coins").AddComponent<TextMeshProUGUI>();
+        label.gameObject.AddComponent<InventoryHook>().id = GameData.Coin.id;
+        Run(0.1f);
+        GameData.Coin.AddToInventory(Profile.Inventory, 10);
+        Assert.Equal("coin : 10", label.text);
+
+        UnityEngine.Object.Destroy(label.gameObject);
+        Run(0.1f);
+        GameData.Coin.AddToInventory(Profile.Inventory, 10);
+        Assert.Equal("coin : 10", label.text);
     }
 
     // The result popup

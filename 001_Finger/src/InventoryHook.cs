@@ -9,6 +9,7 @@ public class InventoryHook : MonoBehaviour
 {
     public string id = "default";
     TextMeshProUGUI text;
+    Inventory inventory;
     // Start is called before the first frame update
     IEnumerator Start()
     {
@@ -19,8 +20,17 @@ public class InventoryHook : MonoBehaviour
 			yield return new WaitForSecondsRealtime(0.2f);
 		}
 
-		PlayerProfile.local.Inventory.OnInventoryUpdateObservers += InventoryUpdated;
+		inventory = PlayerProfile.local.Inventory;
+		inventory.OnInventoryUpdateObservers += InventoryUpdated;
 		InventoryUpdated(id);
+    }
+
+    private void OnDestroy()
+    {
+		// Set only once Start has subscribed.
+		if (inventory != null) {
+			inventory.OnInventoryUpdateObservers -= InventoryUpdated;
+		}
     }
 
     private void InventoryUpdated(string id)
