@@ -186,9 +186,7 @@ namespace Finger.Items
                     entries.Remove(entry);
                     entry.OnDestroy();
 
-                    OnInventoryUpdateObservers?.Invoke(id);
-
-                    return true;
+                    break;
                 }
             }
 
