@@ -17,7 +17,7 @@ public static class NetworkUtils
     /// </summary>
     public static int Quantize(float v)
     {
-        return (int)Math.Floor(v * 1024.0f + 0.5f);
+        return (int)Math.Floor(v * UnitsPerMeter + 0.5f);
     }
 
     /// <summary>
@@ -25,7 +25,7 @@ public static class NetworkUtils
     /// </summary>
     public static float UnQuantize(int v)
     {
-        return v * 1.0f / 1024.0f;
+        return v * 1.0f / UnitsPerMeter;
     }
 
     /// <summary>
@@ -161,9 +161,7 @@ public static class NetworkUtils
     /// </summary>
     public static void PutColorRGB(this NetDataWriter writer, Color c)
     {
-        var rgbNormalizer = new Vector3(c.r, c.g, c.b);
-
-        writer.PutCompressed(rgbNormalizer);
+        writer.PutCompressed(new Vector3(c.r, c.g, c.b));
     }
 
     /// <summary>
