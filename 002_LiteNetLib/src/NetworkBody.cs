@@ -61,22 +61,22 @@ public class NetworkBody : NetworkComponent
         // dropped; just bits 0 to 3 carry fields.
         lastNetworkState.dirtyBits = (byte) networkBitsDirty;
         writer.Put(lastNetworkState.dirtyBits);
-        if ((networkBitsDirty & 1) != 0)
+        if ((networkBitsDirty & (byte)BodyDirtyBits.Position) != 0)
         {
             writer.PutCompressed(myBody.position);
             lastNetworkState.position = myBody.position;
         }
-        if ((networkBitsDirty & 2) != 0)
+        if ((networkBitsDirty & (byte)BodyDirtyBits.Rotation) != 0)
         {
             writer.PutNormalized(myBody.rotation);
             lastNetworkState.rotation = myBody.rotation;
         }
-        if ((networkBitsDirty & 4) != 0)
+        if ((networkBitsDirty & (byte)BodyDirtyBits.Velocity) != 0)
         {
             writer.PutCompressed(myBody.velocity);
             lastNetworkState.velocity = myBody.velocity;
         }
-        if ((networkBitsDirty & 8) != 0)
+        if ((networkBitsDirty & (byte)BodyDirtyBits.AngularVelocity) != 0)
         {
             writer.PutCompressed(myBody.angularVelocity);
             lastNetworkState.angularVelocity = myBody.angularVelocity;
@@ -102,10 +102,10 @@ public class NetworkBody : NetworkComponent
 
         // The read order must match the write order in Serialize: position, rotation, velocity,
         // angular velocity.
-        newState.position        = ((newState.dirtyBits & (1 << 0)) != 0) ? reader.GetCompressedVector3() : lastNetworkState.position;
-        newState.rotation        = ((newState.dirtyBits & (1 << 1)) != 0) ? reader.GetNormalizedQuaternion() : lastNetworkState.rotation;
-        newState.velocity        = ((newState.dirtyBits & (1 << 2)) != 0) ? reader.GetCompressedVector3() : lastNetworkState.velocity;
-        newState.angularVelocity = ((newState.dirtyBits & (1 << 3)) != 0) ? reader.GetCompressedVector3() : lastNetworkState.angularVelocity;
+        newState.position        = ((newState.dirtyBits & (byte)BodyDirtyBits.Position) != 0) ? reader.GetCompressedVector3() : lastNetworkState.position;
+        newState.rotation        = ((newState.dirtyBits & (byte)BodyDirtyBits.Rotation) != 0) ? reader.GetNormalizedQuaternion() : lastNetworkState.rotation;
+        newState.velocity        = ((newState.dirtyBits & (byte)BodyDirtyBits.Velocity) != 0) ? reader.GetCompressedVector3() : lastNetworkState.velocity;
+        newState.angularVelocity = ((newState.dirtyBits & (byte)BodyDirtyBits.AngularVelocity) != 0) ? reader.GetCompressedVector3() : lastNetworkState.angularVelocity;
 
         if (owner != sender && allowOwnershipTransfer)
         {
@@ -197,10 +197,10 @@ public class NetworkBody : NetworkComponent
 
         var predictedState = new BodyState
         {
-            position        = ((lastNetworkState.dirtyBits & 1) != 0) ? lastNetworkState.position : myBody.position,
-            rotation        = ((lastNetworkState.dirtyBits & 2) != 0) ? lastNetworkState.rotation : myBody.rotation,
-            velocity        = ((lastNetworkState.dirtyBits & 4) != 0) ? lastNetworkState.velocity : myBody.velocity,
-            angularVelocity = ((lastNetworkState.dirtyBits & 8) != 0) ? lastNetworkState.angularVelocity : myBody.angularVelocity,
+            position        = ((lastNetworkState.dirtyBits & (byte)BodyDirtyBits.Position) != 0) ? lastNetworkState.position : myBody.position,
+            rotation        = ((lastNetworkState.dirtyBits & (byte)BodyDirtyBits.Rotation) != 0) ? lastNetworkState.rotation : myBody.rotation,
+            velocity        = ((lastNetworkState.dirtyBits & (byte)BodyDirtyBits.Velocity) != 0) ? lastNetworkState.velocity : myBody.velocity,
+            angularVelocity = ((lastNetworkState.dirtyBits & (byte)BodyDirtyBits.AngularVelocity) != 0) ? lastNetworkState.angularVelocity : myBody.angularVelocity,
         };
 
 
@@ -254,23 +254,23 @@ public class NetworkBody : NetworkComponent
         // Thresholds are compared as squares: 0.2 units of movement squares to 0.04.
         if ((state.position - body.position).sqrMagnitude > 0.2f*0.2f)
         {
-            result |= 1 << 0;
+            result |= (byte)BodyDirtyBits.Position;
         }
 
         if (Quaternion.Angle(state.rotation, body.rotation) > 0.5f)
         {
-            result |= 1 << 1;
+            result |= (byte)BodyDirtyBits.Rotation;
         }
 
         if ((state.velocity - body.velocity).sqrMagnitude > 0.2f * 0.2f)
         {
-            result |= 1 << 2;
+            result |= (byte)BodyDirtyBits.Velocity;
         }
 
         // This threshold is on the squared length, about 0.71 rad/s of change.
         if ((state.angularVelocity - body.angularVelocity).sqrMagnitude > 0.5f)
         {
-            result |= 1 << 3;
+            result |= (byte)BodyDirtyBits.AngularVelocity;
         }
 
         return result;

@@ -43,22 +43,22 @@ public class NetworkBody2D : NetworkComponent
     {
         lastNetworkState.dirtyBits = (byte)networkBitsDirty;
         writer.Put(lastNetworkState.dirtyBits);
-        if ((networkBitsDirty & 1) != 0)
+        if ((networkBitsDirty & (byte)BodyDirtyBits.Position) != 0)
         {
             writer.Put(myBody.position);
             lastNetworkState.position = myBody.position;
         }
-        if ((networkBitsDirty & 2) != 0)
+        if ((networkBitsDirty & (byte)BodyDirtyBits.Rotation) != 0)
         {
             writer.Put(myBody.rotation);
             lastNetworkState.rotation = myBody.rotation;
         }
-        if ((networkBitsDirty & 4) != 0)
+        if ((networkBitsDirty & (byte)BodyDirtyBits.Velocity) != 0)
         {
             writer.Put(myBody.velocity);
             lastNetworkState.velocity = myBody.velocity;
         }
-        if ((networkBitsDirty & 8) != 0)
+        if ((networkBitsDirty & (byte)BodyDirtyBits.AngularVelocity) != 0)
         {
             writer.Put(myBody.angularVelocity);
             lastNetworkState.angularVelocity = myBody.angularVelocity;
@@ -73,10 +73,10 @@ public class NetworkBody2D : NetworkComponent
         // byte.
         var newState = new BodyState {dirtyBits = reader.GetByte()};
 
-        newState.position        = ((newState.dirtyBits & 1) != 0) ? reader.GetVector2() : lastNetworkState.position;
-        newState.rotation        = ((newState.dirtyBits & 2) != 0) ? reader.GetFloat()   : lastNetworkState.rotation;
-        newState.velocity        = ((newState.dirtyBits & 4) != 0) ? reader.GetVector2() : lastNetworkState.velocity;
-        newState.angularVelocity = ((newState.dirtyBits & 8) != 0) ? reader.GetFloat()   : lastNetworkState.angularVelocity;
+        newState.position        = ((newState.dirtyBits & (byte)BodyDirtyBits.Position) != 0) ? reader.GetVector2() : lastNetworkState.position;
+        newState.rotation        = ((newState.dirtyBits & (byte)BodyDirtyBits.Rotation) != 0) ? reader.GetFloat()   : lastNetworkState.rotation;
+        newState.velocity        = ((newState.dirtyBits & (byte)BodyDirtyBits.Velocity) != 0) ? reader.GetVector2() : lastNetworkState.velocity;
+        newState.angularVelocity = ((newState.dirtyBits & (byte)BodyDirtyBits.AngularVelocity) != 0) ? reader.GetFloat()   : lastNetworkState.angularVelocity;
 
         if (owner != sender && allowOwnershipTransfer)
         {
@@ -137,13 +137,13 @@ public class NetworkBody2D : NetworkComponent
             {
                 var smooth = smoothTransforms[i];
 
-                if ((lastNetworkState.dirtyBits & 1) != 0)
+                if ((lastNetworkState.dirtyBits & (byte)BodyDirtyBits.Position) != 0)
                 {
                     // Error is only gathered for fields this packet changed, to match the
                     // subtraction below.
                     smooth.positionError += new Vector3(smooth.targetBody.position.x, smooth.targetBody.position.y, 0);
                 }
-                if ((lastNetworkState.dirtyBits & 2) != 0)
+                if ((lastNetworkState.dirtyBits & (byte)BodyDirtyBits.Rotation) != 0)
                 {
                     smooth.rotationError += smooth.targetBody.rotation;
                 }
@@ -152,20 +152,20 @@ public class NetworkBody2D : NetworkComponent
 
         // Velocities are set first because the position and rotation extrapolation below reads
         // them.
-        if ((lastNetworkState.dirtyBits & 4) != 0)
+        if ((lastNetworkState.dirtyBits & (byte)BodyDirtyBits.Velocity) != 0)
         {
             myBody.velocity = lastNetworkState.velocity;
         }
-        if ((lastNetworkState.dirtyBits & 8) != 0)
+        if ((lastNetworkState.dirtyBits & (byte)BodyDirtyBits.AngularVelocity) != 0)
         {
             myBody.angularVelocity = lastNetworkState.angularVelocity;
         }
 
-        if ((lastNetworkState.dirtyBits & 1) != 0)
+        if ((lastNetworkState.dirtyBits & (byte)BodyDirtyBits.Position) != 0)
         {
             myBody.position = lastNetworkState.position + myBody.velocity * limit;
         }
-        if ((lastNetworkState.dirtyBits & 2) != 0)
+        if ((lastNetworkState.dirtyBits & (byte)BodyDirtyBits.Rotation) != 0)
         {
             myBody.rotation = lastNetworkState.rotation + myBody.angularVelocity * limit;
         }
@@ -177,12 +177,12 @@ public class NetworkBody2D : NetworkComponent
         {
             foreach (var smooth in smoothTransforms)
             {
-                if ((lastNetworkState.dirtyBits & 1) != 0)
+                if ((lastNetworkState.dirtyBits & (byte)BodyDirtyBits.Position) != 0)
                 {
                     smooth.positionError -= new Vector3(myBody.position.x, myBody.position.y, 0);
                 }
 
-                if ((lastNetworkState.dirtyBits & 2) != 0)
+                if ((lastNetworkState.dirtyBits & (byte)BodyDirtyBits.Rotation) != 0)
                 {
                     smooth.rotationError -= myBody.rotation;
                 }
@@ -202,23 +202,23 @@ public class NetworkBody2D : NetworkComponent
 
         if ((state.position - body.position).sqrMagnitude > 0.2f * 0.2f)
         {
-            result |= 1 << 0;
+            result |= (byte)BodyDirtyBits.Position;
         }
 
         // Rotation here is in degrees, so 0.5 is half a degree.
         if (Mathf.Abs(state.rotation - body.rotation) > 0.5f)
         {
-            result |= 1 << 1;
+            result |= (byte)BodyDirtyBits.Rotation;
         }
 
         if ((state.velocity - body.velocity).sqrMagnitude > 0.2f * 0.2f)
         {
-            result |= 1 << 2;
+            result |= (byte)BodyDirtyBits.Velocity;
         }
 
         if (Mathf.Abs(state.angularVelocity - body.angularVelocity) > 0.5f)
         {
-            result |= 1 << 3;
+            result |= (byte)BodyDirtyBits.AngularVelocity;
         }
 
         return result;
