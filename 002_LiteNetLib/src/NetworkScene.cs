@@ -83,8 +83,7 @@ public class NetworkScene : MonoBehaviour
 
     private int NewId(byte owner)
     {
-        int newId = ((owner & 0xff) << 24) | (nextFreeId++ & 0x00ffffff);
-        return newId;
+        return ((owner & 0xff) << 24) | (nextFreeId++ & 0x00ffffff);
     }
 
     /// <summary>
