@@ -13,7 +13,7 @@ public class NetworkPrefabs
 {
     private class PrefabGenerator
     {
-        public NetworkPrefabs.DeserializeGenerated deserializeGenereted;
+        public NetworkPrefabs.DeserializeGenerated deserializeGenerated;
         public string name;
     }
 
@@ -46,7 +46,7 @@ public class NetworkPrefabs
 
         // Keeps the low 24 bits of the hash and fills the top byte with 0xff; the value is then
         // negative.
-        return (int) (0xffffffffff000000 | (uint)(hash) & 0x00ffffff);
+        return (int) (0xffffffffff000000 | hash & 0x00ffffff);
     }
 
     public int RegisterPrefab(string name, DeserializeGenerated deserialize)
@@ -54,7 +54,7 @@ public class NetworkPrefabs
         var prefabId = PrefabIdFromName(name);
         // Two names with equal low 24 bits collide, and the later one silently replaces the
         // earlier.
-        generators[prefabId] = new PrefabGenerator {name = name, deserializeGenereted = deserialize};
+        generators[prefabId] = new PrefabGenerator {name = name, deserializeGenerated = deserialize};
         return prefabId;
     }
 
@@ -100,7 +100,7 @@ public class NetworkPrefabs
             return null;
         }
 
-        return generator.deserializeGenereted(position, rotation, reader);
+        return generator.deserializeGenerated(position, rotation, reader);
     }
 
     public bool IsValid(int id)
