@@ -12,7 +12,7 @@ internal class HandshakeMessage : ServerLink.Message {
     public string Version;
 }
 
-internal class PollTimeMesssage : ServerLink.Message {
+internal class PollTimeMessage : ServerLink.Message {
     public readonly int Operation = 2;
 
     public long ClientTime;
@@ -144,7 +144,7 @@ public class ServerAPI : MonoBehaviour {
         if (link == null || !link.IsConnected)
             return;
 
-        link.SendMessage(new PollTimeMesssage {
+        link.SendMessage(new PollTimeMessage {
             ClientTime = LocalTime,
             SessionToken = SessionToken
         },
