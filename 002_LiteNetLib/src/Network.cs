@@ -324,9 +324,9 @@ public class Network : MonoBehaviour
 
     public static void ConnectToServer(string address)
     {
-        instance?.InitializeRelayBrainHurts(address);
+        instance?.InitializeRelay(address);
     }
-    public void InitializeRelayBrainHurts(string address)
+    public void InitializeRelay(string address)
     {
         var args = address.Split(':');
         if (args.Length != 2)
@@ -391,7 +391,7 @@ public class Network : MonoBehaviour
         {
             if (playerId == 0)
             {
-                playerId = (byte)(1 + (DateTime.UtcNow.Subtract(new DateTime(1970, 1, 1)).TotalSeconds % 254));
+                playerId = (byte)(1 + (DateTime.UtcNow.Subtract(UnixEpoch).TotalSeconds % 254));
             }
         }
 
