@@ -120,7 +120,7 @@ public class ServerLink {
             return;
 
         connecting = true;
-        ed.reset();
+        StreamCipher.Reset();
         handshakeReady = false;
 
         conn = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
@@ -183,7 +183,7 @@ public class ServerLink {
 
 
                     for (var i = 0; i < 4; i++) {
-                        ed.dc(ref buffer[i]);
+                        StreamCipher.Decrypt(ref buffer[i]);
                     }
 
                     msgLen = IPAddress.NetworkToHostOrder(BitConverter.ToInt32(buffer, 0));
@@ -204,7 +204,7 @@ public class ServerLink {
                         count += received;
 
                         for (int i = 0; i < received; i++) {
-                            ed.dc(ref buffer[i]);
+                            StreamCipher.Decrypt(ref buffer[i]);
                         }
 
                         memoryStream.Write(buffer, 0, received);
@@ -261,7 +261,7 @@ public class ServerLink {
         byte[] data = memoryStream.ToArray();
 
         for (int i = 0; i < data.Length; i++) {
-            ed.ec(ref data[i]);
+            StreamCipher.Encrypt(ref data[i]);
         }
 
         conn.Send(data, data.Length, SocketFlags.None);
@@ -271,31 +271,31 @@ public class ServerLink {
         OnMessageReceived += cb;
     }
 
-    public static class ed {
+    public static class StreamCipher {
         // XOR stream key shared with the server (placeholder, replace with the real key)
-        private static readonly byte[] t_data = {
+        private static readonly byte[] key = {
             0x00, 0x01, 0x02, 0x03, 0x04, 0x05, 0x06, 0x07
         };
 
-        private static readonly UInt64 dl = (UInt64) t_data.Length;
+        private static readonly UInt64 keyLength = (UInt64) key.Length;
 
-        static UInt64 eoff = 0;
-        static UInt64 doff = 0;
+        static UInt64 encryptOffset = 0;
+        static UInt64 decryptOffset = 0;
 
-        public static void reset() {
-            doff = eoff = 0;
+        public static void Reset() {
+            decryptOffset = encryptOffset = 0;
         }
 
-        public static void ec(ref byte ch) {
-            ecdc(ref ch, eoff++);
+        public static void Encrypt(ref byte ch) {
+            Apply(ref ch, encryptOffset++);
         }
 
-        public static void dc(ref byte ch) {
-            ecdc(ref ch, doff++);
+        public static void Decrypt(ref byte ch) {
+            Apply(ref ch, decryptOffset++);
         }
 
-        public static void ecdc(ref byte ch, UInt64 offset) {
-            ch = (byte) (ch ^ t_data[offset % dl]);
+        public static void Apply(ref byte ch, UInt64 offset) {
+            ch = (byte) (ch ^ key[offset % keyLength]);
         }
     }
 
