@@ -206,9 +206,8 @@ public class FootballGameMode : GameModeBase
         if (!sessionActive)
         {
             // restart
-            Scene scene = SceneManager.GetActiveScene();
             // After the session ends the same button reloads the scene instead of spawning.
-            SceneManager.LoadScene(scene.buildIndex);
+            SceneManager.LoadScene(SceneManager.GetActiveScene().buildIndex);
         }
         else
         {
@@ -281,8 +280,6 @@ public class FootballGameMode : GameModeBase
         messageText.gameObject.SetActive(true);
         messageText.text = text;
 
-        Vector3 startScale = messageScale;
-
         // The first 0.5 s scales the text up from zero with an overshoot ease.
         float timer = 0.5f;
         while(true)
@@ -295,7 +292,7 @@ public class FootballGameMode : GameModeBase
 
             p = Animate.EaseOutBack(p);
 
-            messageText.transform.localScale = startScale * p;
+            messageText.transform.localScale = messageScale * p;
             
             yield return null;
             if (timer <= 0)
@@ -429,7 +426,7 @@ public class FootballGameMode : GameModeBase
         stats.Sort((x, y) => y.goals - y.ownGoals - (x.goals - x.ownGoals));
 
         int showMax = 3;
-        string asd = "";
+        string resultLines = "";
         for (int i = 0; i < stats.Count; ++i)
         {
             string result = FormatResultText(i + 1, stats[i].playerId, stats[i].name, FormatResultValue(stats[i].goals - stats[i].ownGoals));
@@ -442,10 +439,10 @@ public class FootballGameMode : GameModeBase
             }
             else if (i < showMax || stats[i].playerId == Network.playerId)
             {
-                asd += result + "\n";
+                resultLines += result + "\n";
             }
         }
-        resultText.text = asd;
+        resultText.text = resultLines;
 
         int redScore = GetTeamScore(0);
         int blueScore = GetTeamScore(1);
