@@ -12,7 +12,7 @@ public class SpawnHandler : MonoBehaviour
 
     public UnityEvent ghostModeStart;
     public UnityEvent ghostModeEnd;
-    Dictionary<Collider, int> originalMask = new Dictionary<Collider, int>();
+    Dictionary<Collider, int> originalLayers = new Dictionary<Collider, int>();
     /// <summary>
     /// Default excludes layer 10 from the overlap check; a non-empty ignoreLayers replaces this
     /// entirely.
@@ -66,7 +66,7 @@ public class SpawnHandler : MonoBehaviour
             // Remembers each collider's layer so it can be restored after phasing; colliders added
             // during the phase are not restored, and one already phasing keeps its remembered layer.
             if (col.gameObject.layer != LayerMask.NameToLayer(ghostLayer))
-                originalMask[col] = col.gameObject.layer;
+                originalLayers[col] = col.gameObject.layer;
             col.gameObject.layer = LayerMask.NameToLayer(ghostLayer);
         }
 
@@ -82,8 +82,8 @@ public class SpawnHandler : MonoBehaviour
         //turn off invulnerable
         foreach (var col in root.GetComponentsInChildren<Collider>())
         {
-            if(originalMask.ContainsKey(col))
-                col.gameObject.layer = originalMask[col];
+            if(originalLayers.ContainsKey(col))
+                col.gameObject.layer = originalLayers[col];
         }
 
         ghostModeEnd?.Invoke();
