@@ -179,8 +179,8 @@ public class VehicleTag : NetworkComponent
             FinishSpawn();
             // The new holder gets a short boost and a shield for shieldDuration, which also stops
             // the crown being taken straight back.
-            GameObject temp = GameObject.Instantiate(miniBoostPrefab, vehicle.body.transform);
-            tagCaptureBoost = temp.GetComponent<BoostEffect>();
+            GameObject miniBoost = GameObject.Instantiate(miniBoostPrefab, vehicle.body.transform);
+            tagCaptureBoost = miniBoost.GetComponent<BoostEffect>();
             tagCaptureBoost.StartBoost(0.5f, 2f);
 
             tagCaptureShield = ShieldEffect.Create(vehicle.body.gameObject, vehicle.bodySyncTransform.transform);
