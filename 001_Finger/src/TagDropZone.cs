@@ -63,13 +63,13 @@ public class TagDropZone : NetworkComponent
     public override void Deserialize(NetDataReader reader, byte sender)
     {
         base.Deserialize(reader, sender);
-        byte id = reader.GetByte();
-        ShowReturnMessage(id);
+        byte playerId = reader.GetByte();
+        ShowReturnMessage(playerId);
     }
-    void ShowReturnMessage(byte sender)
+    void ShowReturnMessage(byte playerId)
     {
         // Unknown players get no message or effect, but tagReturnedEvent still fires.
-        var player = TagGameMode.Instance.Match.GetPlayer(sender);
+        var player = TagGameMode.Instance.Match.GetPlayer(playerId);
         if (player != null)
         {
             if (player.playerId == Network.playerId)
