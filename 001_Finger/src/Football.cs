@@ -43,13 +43,13 @@ public class Football : NetworkComponent {
         // Only the owning client applies kicks, so the push is not applied once per player.
         if (collision.gameObject.CompareTag("Player") && body.IsLocalPlayer)
         {
-            float force = collision.rigidbody.velocity.magnitude;
+            float carSpeed = collision.rigidbody.velocity.magnitude;
 
             Vector3 normal = collision.contacts[0].normal;
 
             // Kick direction runs from the car's centre to the ball; the car's speed picks the
             // velocity change from the curve.
-            body.myBody.AddForce((body.transform.position-collision.rigidbody.transform.position).normalized * kickForce.Evaluate(force), ForceMode.VelocityChange);
+            body.myBody.AddForce((body.transform.position-collision.rigidbody.transform.position).normalized * kickForce.Evaluate(carSpeed), ForceMode.VelocityChange);
         }
     }
 
