@@ -74,7 +74,7 @@ public abstract class GameModeBase : NetworkComponent {
         if (!Initializer.IsInitialized())
         {
             Instantiate(initializerPrefab);
-            // While this is set, a DISCONNECTED status does not send the player back to the menu.
+            // While this is set, a NotConnected status does not send the player back to the menu.
             menuSkipped = true;
         }
     }
@@ -125,7 +125,7 @@ public abstract class GameModeBase : NetworkComponent {
         Debug.Log("GameModeBase - ConnectionStatusChanged: " + status);
 
         if (status == Network.NetworkConnectionStatus.Connected) {
-            // This runs on every change to CONNECTED, including the direct call at the end of
+            // This runs on every change to Connected, including the direct call at the end of
             // Start.
             Network.FindGameSession(GetSessionKey(), minNumPlayers, maxNumPlayers, joinWindow, DateTime.UtcNow.Ticks.ToString());
         }
