@@ -432,11 +432,11 @@ public class VehicleController : NetworkComponent
 			// and throttle; e.g. half speed, full grip and all wheels down gives half of
 			// acceleration.
 			force = correctedFriction * wheelsCompressed * (1 - Mathf.Min(relativeSpeed, 1)) * acceleration.value * throttle;
-            Vector3 weelsForce = new Vector3(0f, 0f, force);
-            weelsForce = body.transform.TransformVector(weelsForce);
+            Vector3 wheelsForce = new Vector3(0f, 0f, force);
+            wheelsForce = body.transform.TransformVector(wheelsForce);
             // wallClimbing 0 keeps the push flat; 1 keeps the full tilted push along the nose.
-            weelsForce = Vector3.Lerp(Vector3.ProjectOnPlane(weelsForce, Vector3.up), weelsForce, wallClimbing.value);
-            body.AddForceAtPosition(weelsForce, body.worldCenterOfMass + body.transform.TransformVector(forceOffset), ForceMode.Acceleration);
+            wheelsForce = Vector3.Lerp(Vector3.ProjectOnPlane(wheelsForce, Vector3.up), wheelsForce, wallClimbing.value);
+            body.AddForceAtPosition(wheelsForce, body.worldCenterOfMass + body.transform.TransformVector(forceOffset), ForceMode.Acceleration);
 		}
 
 		foreach (var wheel in wheels)
@@ -478,8 +478,7 @@ public class VehicleController : NetworkComponent
 				dampingForce = Vector3.zero;
 			}
 
-			var vehForce3 = springForceVec;
-			var vehForce = Vector3.Lerp(vehForce3, Vector3.Project(vehForce3, body.transform.up), upwardSuspension) - dampingForce;
+			var vehForce = Vector3.Lerp(springForceVec, Vector3.Project(springForceVec, body.transform.up), upwardSuspension) - dampingForce;
 
 			body.AddForceAtPosition(vehForce, pos, ForceMode.Acceleration);
 
@@ -515,9 +514,9 @@ public class VehicleController : NetworkComponent
 		SurfaceInfo wheelSurface = null;
 		foreach (var wheel in wheels)
 		{
-			var wheelRPM = (body.velocity.magnitude / (wheel.radius * body.transform.localScale.y));
+			var wheelAngularSpeed = (body.velocity.magnitude / (wheel.radius * body.transform.localScale.y));
 			// Converts radians per second into degrees for the mesh spin.
-			wheel.rotation += Time.smoothDeltaTime * wheelRPM * 360 / (2 * Mathf.PI);
+			wheel.rotation += Time.smoothDeltaTime * wheelAngularSpeed * 360 / (2 * Mathf.PI);
 
 			if (wheel.trail != null)
 			{
@@ -561,17 +560,16 @@ public class VehicleController : NetworkComponent
 			if (preventChassisPenetration)
 			{
 				// Keeps the wheel mesh from rising above its rest position into the body.
-				var penetration = Mathf.Min(wheel.smoothedY, meshLocalPos.y);
-				wheel.smoothedY = penetration;
+				wheel.smoothedY = Mathf.Min(wheel.smoothedY, meshLocalPos.y);
 			}
 			var finalPos = new Vector3(meshLocalPos.x, wheel.smoothedY, meshLocalPos.z);
 				
 			wheel.mesh.transform.position = bodySyncTransform.transform.TransformPoint(finalPos);
 
-			// Wheels left of the centre of mass spin the other way and are turned 180 degrees, so
+			// Wheels right of the centre of mass spin the other way and are turned 180 degrees, so
 			// one mesh serves both sides.
-			var rH = meshLocalPos.x + 0.01f < body.centerOfMass.x;
-			var rot = Quaternion.Euler(rH ? wheel.rotation : -wheel.rotation, (rH) ? 0 : 180, 0);
+			var isLeftWheel = meshLocalPos.x + 0.01f < body.centerOfMass.x;
+			var rot = Quaternion.Euler(isLeftWheel ? wheel.rotation : -wheel.rotation, isLeftWheel ? 0 : 180, 0);
 			if (wheel.turn)
 			{
 				wheel.mesh.transform.rotation = bodySyncTransform.transform.rotation * Quaternion.Euler(0, smoothedSteer * wheelTurnAngle, 0) * rot;
