@@ -143,33 +143,33 @@ public class TagGameMode : GameModeBase
         Network.PlayerPrefabId = Network.Prefabs.RegisterPrefab("Player", (position, rotation, initialState) =>
         {
             // Deserialize player prefab
-            var match = new MatchPlayerInfo();
-            match.Deserialize(initialState);
-            this.match.SetPlayer(match);
+            var playerInfo = new MatchPlayerInfo();
+            playerInfo.Deserialize(initialState);
+            match.SetPlayer(playerInfo);
 
-            var vehicleInfo = GameInfo.Instance.GetVehicleById(match.vehicle);
+            var vehicleInfo = GameInfo.Instance.GetVehicleById(playerInfo.vehicle);
             if (vehicleInfo == null)
                 return null;
 
             var player = Instantiate(vehicleInfo.vehiclePrefab, position, rotation);
-            player.name = match.name;
+            player.name = playerInfo.name;
 
-            Debug.Log("Spawn with custom: " + match.vehicleCustomization);
-            var customization = vehicleInfo.GetCustomization(match.vehicleCustomization);
+            Debug.Log("Spawn with custom: " + playerInfo.vehicleCustomization);
+            var customization = vehicleInfo.GetCustomization(playerInfo.vehicleCustomization);
             if (customization != null)
             {
                 player.GetComponent<AttachmentHandler>().RemoveAllAttachments("Chassis");
                 player.GetComponent<AttachmentHandler>().AttachObjectToSlot(Instantiate(customization.prefab), "Chassis");
             }
 
-            if (match.controller == MatchPlayerInfo.ControllerType.Player)
+            if (playerInfo.controller == MatchPlayerInfo.ControllerType.Player)
             {
                 var playerController = player.gameObject.AddComponent<PlayerVehicleController>();
                 playerController.vehicle = player;
             }
             else
             {
-                var NPCController = player.gameObject.AddComponent<VehicleAI>();
+                player.gameObject.AddComponent<VehicleAI>();
             }
 
             return player.gameObject;
@@ -216,7 +216,7 @@ public class TagGameMode : GameModeBase
 
             if (maxOvertimeLength - diff < 10)
             {
-                TimeSpan time = TimeSpan.FromSeconds(Mathf.Max((float)(maxOvertimeLength - diff), 0));
+                TimeSpan time = TimeSpan.FromSeconds(Mathf.Max(maxOvertimeLength - diff, 0));
                 timerText.text = time.Minutes.ToString("00") + ":" + time.Seconds.ToString("00");
                 timerText.gameObject.SetActive(true);
                 overtimeText.gameObject.SetActive(false);
@@ -232,10 +232,10 @@ public class TagGameMode : GameModeBase
         }
 
         // Update player abilities
-        var localScene = Network.Scene.LocalPlayer;
-        if (localScene)
+        var localPlayerObject = Network.Scene.LocalPlayer;
+        if (localPlayerObject)
         {
-            var localPlayer = localScene.GetComponent<Hero>();
+            var localPlayer = localPlayerObject.GetComponent<Hero>();
             if (localPlayer != null)
             {
                 if (localPlayer.powerup.component != actionButtonItem)
@@ -578,13 +578,13 @@ public class TagGameMode : GameModeBase
 
     protected override bool NeedsOvertime()
     {
-        foreach (var id in Network.Scene.Players)
+        foreach (var player in Network.Scene.Players)
         {
-            var tagObj = id.Value;
-            if (tagObj == null)
+            var playerObject = player.Value;
+            if (playerObject == null)
                 continue;
 
-            if (tagObj.GetComponentInChildren<VehicleTag>() != null)
+            if (playerObject.GetComponentInChildren<VehicleTag>() != null)
                 return true;
         }
 
