@@ -39,7 +39,7 @@ public class ResultScreen : UiPopupBase
         m_canvas.worldCamera = m_camera;
     }
 
-    IEnumerator DoSomething(int startExperience, int startFame, int gainedExperience, int gainedFame)
+    IEnumerator AnimateMeters(int startExperience, int startFame, int gainedExperience, int gainedFame)
     {
         yield return new WaitForSeconds(1f);
 
@@ -77,7 +77,7 @@ public class ResultScreen : UiPopupBase
             fameMeter.fillAmount = fame % FAME_PER_RANK / FAME_PER_RANK;
 
             levelLabel.text = "Level " + Mathf.Floor(level);
-            rankLabel.text = "Rank " + (Mathf.FloorToInt((float)fame / FAME_PER_RANK) + 1);
+            rankLabel.text = "Rank " + (Mathf.FloorToInt(fame / FAME_PER_RANK) + 1);
 
             burnEffect1.transform.position = FillPosition(experienceMeter);
             burnEffect2.transform.position = FillPosition(fameMeter);
@@ -124,9 +124,8 @@ public class ResultScreen : UiPopupBase
 
         var bp = BattlePass.Current;
         // Position is clamped to 0.2–1: a 100 s game at position 0.5 gives 60 experience.
-        var experienceGain = (int)Mathf.RoundToInt(gameLength * 1.2f * Mathf.Clamp(position, 0.2f, 1f));
-        // Fame is position times five, rounded: position 0.5 gives 3 (2.5 rounds to even 2 in
-        // Unity? Mathf.RoundToInt rounds .5 to even, so 2).
+        var experienceGain = Mathf.RoundToInt(gameLength * 1.2f * Mathf.Clamp(position, 0.2f, 1f));
+        // Fame is position times five, rounded half to even: position 0.5 gives 2.
         var fameGain = Mathf.RoundToInt(position * 5);
         var oldExperience = PlayerProfile.local.Inventory.Count(bp.id);
         var oldFame = PlayerProfile.local.Inventory.Count("fame");
@@ -146,7 +145,7 @@ public class ResultScreen : UiPopupBase
         base.Open(endCallback, null);
         // The animation starts from the old totals because the inventory already holds the new
         // ones.
-        StartCoroutine(DoSomething(oldExperience, oldFame, experienceGain, fameGain));
+        StartCoroutine(AnimateMeters(oldExperience, oldFame, experienceGain, fameGain));
     }
 
     public override void Close()
