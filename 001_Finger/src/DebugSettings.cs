@@ -98,7 +98,7 @@ public class DebugSettings : MonoBehaviour
     public void AddChallenge()
     {
         // No more than 3 challenge tokens may be held at once.
-        if(PlayerProfile.local.Inventory.GetItems<QuestToken>().Count < 3)
+        if(PlayerProfile.local.Inventory.GetItems<QuestToken>().Count < DailyQuest.QUEST_MAX)
         {
             Quest quest = Quest.GetRandom(PlayerProfile.local);
             if(quest != null)
