@@ -72,7 +72,7 @@ public class GameInfo : ScriptableObject
     private static GameInfo instance;
 
 	/// <summary>
-	/// Access singleton instance through this propriety.
+	/// Access singleton instance through this property.
 	/// </summary>
 	public static GameInfo Instance
 	{
@@ -159,7 +159,7 @@ public class GameInfo : ScriptableObject
             rewards.Add(new BattleReward { asset = BattlePass.Current, amount = awardedXP });
         }
 
-        // Fame is not clamped: last of 4 gets round(0.25 × 50) = 13.
+        // Fame is not clamped: last of 4 gets round(0.25 × 50) = 12.
         int fameAwarded = Mathf.RoundToInt(matchQuality*50);
 
         rewards.Add(new BattleReward { asset = fameAsset, amount = fameAwarded });
