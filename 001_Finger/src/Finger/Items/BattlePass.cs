@@ -149,30 +149,30 @@ namespace Finger.Items
                 foreach (var reward in level.rewards)
                 {
                     // Grouping here uses the asset name, not the id used by GetRewards.
-                    string id = reward.asset.name;
+                    string key = reward.asset.name;
 
                     // Every asset whose name contains "Avatar" is counted in one shared bucket.
-                    if (id.Contains("Avatar"))
+                    if (key.Contains("Avatar"))
                     {
-                        id = "Avatar";
+                        key = "Avatar";
                     }
 
-                    if (count.ContainsKey(id))
+                    if (count.ContainsKey(key))
                     {
-                        count[id]++;
+                        count[key]++;
                     }
                     else
                     {
-                        count[id] = 1;
+                        count[key] = 1;
                     }
 
-                    if (amounts.ContainsKey(id))
+                    if (amounts.ContainsKey(key))
                     {
-                        amounts[id] += reward.amount;
+                        amounts[key] += reward.amount;
                     }
                     else
                     {
-                        amounts[id] = reward.amount;
+                        amounts[key] = reward.amount;
                     }
                 }
             }
