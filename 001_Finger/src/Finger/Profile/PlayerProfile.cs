@@ -257,9 +257,9 @@ namespace Finger.Profile
                 Debug.LogWarning("Save callback was set to null.");
             }
 
-            var tmp = JObject.FromObject(myProfile, ItemConverter.Serializer);
+            var profileJson = JObject.FromObject(myProfile, ItemConverter.Serializer);
 
-            Debug.Log("Sending profile to server: " + tmp);
+            Debug.Log("Sending profile to server: " + profileJson);
 
             ServerLink.Instance.SendMessage(new ProfileWrapper
             {
