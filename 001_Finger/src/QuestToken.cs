@@ -107,18 +107,16 @@ public class QuestToken : IItem
         for (int i = 0; i < myQuest.successConditions.Length; ++i)
         {
             // Copied so each closure keeps its own condition index.
-            int temp = i;
-            Action<int> action = (a => { OnSuccess(temp); });
-            UnityAction<int> listener = new UnityAction<int>(action);
+            int conditionIndex = i;
+            UnityAction<int> listener = a => { OnSuccess(conditionIndex); };
             listeners.Add(myQuest.successConditions[i], listener);
             myQuest.successConditions[i].Event.Event.AddListener(listener);
         }
 
         for (int i = 0; i < myQuest.failConditions.Length; ++i)
         {
-            int temp = i;
-            Action<int> action = (a => { OnFail(temp); });
-            UnityAction<int> listener = new UnityAction<int>(action);
+            int conditionIndex = i;
+            UnityAction<int> listener = a => { OnFail(conditionIndex); };
             listeners.Add(myQuest.failConditions[i], listener);
             myQuest.failConditions[i].Event.Event.AddListener(listener);
         }
