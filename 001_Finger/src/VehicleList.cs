@@ -79,17 +79,17 @@ public class VehicleList : MonoBehaviour
 			DestroyImmediate(carousel.content.GetChild(i).gameObject);
 		}
 		var startIndex = 0;
-		foreach (var vi in GameInfo.Instance.vehicles)
+		foreach (var definition in GameInfo.Instance.vehicles)
 		{
-			var status = PlayerProfile.local.Inventory.GetItem<VehicleStatus>(vi.id);
+			var status = PlayerProfile.local.Inventory.GetItem<VehicleStatus>(definition.id);
 			
-			var vehicle = GameObject.Instantiate(vi.itemPrefab, carousel.content, false);
+			var vehicle = GameObject.Instantiate(definition.itemPrefab, carousel.content, false);
 			if (status != null && !string.IsNullOrEmpty(status.SelectedCustomizationId))
 			{
 				// The default model is assumed to be child 0 and is replaced by the chosen
 				// customization.
 				DestroyImmediate(vehicle.transform.GetChild(0).gameObject);
-				var customizationPrefab = Instantiate(status.SelectedCustomization.prefab, vehicle.transform, false);
+				Instantiate(status.SelectedCustomization.prefab, vehicle.transform, false);
 			}
 			foreach (var item in vehicle.GetComponentsInChildren<Transform>())
 			{
@@ -98,7 +98,7 @@ public class VehicleList : MonoBehaviour
 				item.gameObject.layer = this.gameObject.layer;
 			}
 
-			if (vi.id == PlayerProfile.local.SelectedVehicleId)
+			if (definition.id == PlayerProfile.local.SelectedVehicleId)
 			{
 				startIndex = vehicle.transform.GetSiblingIndex();
 			}
