@@ -67,9 +67,9 @@ public class AssetCollection : ScriptableObject
     public static List<T> FindAssetsByType<T>() where T : MyAsset
     {
         var assets = new List<T>();
-        foreach (var asset in instances)
+        foreach (var assetCollection in instances)
         {
-            var newItems = asset.assets.FindAll(x => typeof(T).IsAssignableFrom(x.GetType()));
+            var newItems = assetCollection.assets.FindAll(x => typeof(T).IsAssignableFrom(x.GetType()));
             assets.AddRange(newItems.ConvertAll(x => (T)x));
         }
 
@@ -81,9 +81,9 @@ public class AssetCollection : ScriptableObject
 	/// </summary>
 	public static T FindAssetsByType<T>(string targetId) where T : MyAsset
 	{
-        foreach (var asset in instances)
+        foreach (var assetCollection in instances)
         {
-            var target = asset.assets.FirstOrDefault(x => typeof(T).IsAssignableFrom(x.GetType()) && x.id == targetId);
+            var target = assetCollection.assets.FirstOrDefault(x => typeof(T).IsAssignableFrom(x.GetType()) && x.id == targetId);
             if(target != null)
             {
                 return (T)target;
