@@ -40,10 +40,10 @@ public class CustomizationView : MonoBehaviour
         this.profile = profile;
         playerName.text = profile.Name;
 
-        // Each column is contentWidth wide, and a button is centred in its column. Rows step down
+        // Each column is columnWidth wide, and a button is centred in its column. Rows step down
         // by the button height.
-        var bounds = buttonPrefab.GetComponent<RectTransform>().sizeDelta;
-        var contentWidth = contentTransform.rect.width / buttonsPerRow;
+        var buttonSize = buttonPrefab.GetComponent<RectTransform>().sizeDelta;
+        var columnWidth = contentTransform.rect.width / buttonsPerRow;
 
         // The buttons of an earlier Open are replaced, not added to.
         foreach (var oldButton in avatarButtons)
@@ -67,7 +67,7 @@ public class CustomizationView : MonoBehaviour
                 var button = Instantiate(buttonPrefab, contentTransform);
                 button.avatarId = GameInfo.Instance.avatarAssets[i].id;
                 button.GetComponent<Image>().sprite = GameInfo.Instance.avatarAssets[i].sprite;
-                button.GetComponent<RectTransform>().localPosition = new Vector3(x * contentWidth + contentWidth / 2 - bounds.x/2, -y * bounds.y, 0);
+                button.GetComponent<RectTransform>().localPosition = new Vector3(x * columnWidth + columnWidth / 2 - buttonSize.x/2, -y * buttonSize.y, 0);
                 // Copied so each listener keeps its own index instead of the loop's final value.
                 int itemIndex = i;
                 button.GetComponent<Button>().onClick.AddListener(() =>
@@ -81,7 +81,7 @@ public class CustomizationView : MonoBehaviour
         }
 
         // Sized for all avatar assets, owned or not. 5 assets at 2 per row give 3 rows.
-        contentTransform.sizeDelta = new Vector2(0, Mathf.CeilToInt(GameInfo.Instance.avatarAssets.Length / (float)buttonsPerRow) * bounds.y);
+        contentTransform.sizeDelta = new Vector2(0, Mathf.CeilToInt(GameInfo.Instance.avatarAssets.Length / (float)buttonsPerRow) * buttonSize.y);
 
         UpdateSelectedAvatar();
     }
