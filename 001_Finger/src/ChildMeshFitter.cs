@@ -28,21 +28,21 @@ public class ChildMeshFitter : MonoBehaviour
 		Dictionary< Transform, float > scaleMultipliers = new Dictionary< Transform, float >();
 		Dictionary< Transform, Vector3 > newPositions = new Dictionary< Transform, Vector3 >();
 
-		MeshFilter[] meshFilters2 = GetComponentsInChildren<MeshFilter>();
+		MeshFilter[] meshFilters = GetComponentsInChildren<MeshFilter>();
 
-		foreach ( MeshFilter meshFilter in meshFilters2 )
+		foreach ( MeshFilter meshFilter in meshFilters )
 		{
 			Bounds meshBounds = meshFilter.sharedMesh.bounds;
 
 			Vector3[] v = new Vector3[4];
 			rectTransform.GetLocalCorners(v);
 
-			Vector2 uiSize2 = v[2] - v[0];
+			Vector2 uiSize = v[2] - v[0];
 
 			// Example: a 200x100 rect and 4x4 mesh bounds give min(50, 25) = 25. A zero-size
 			// bounds axis divides to infinity, so the other axis decides.
-			float scaleMultiplierX = uiSize2.x / meshBounds.size.x;
-			float scaleMultiplierY = uiSize2.y / meshBounds.size.y;
+			float scaleMultiplierX = uiSize.x / meshBounds.size.x;
+			float scaleMultiplierY = uiSize.y / meshBounds.size.y;
 
 			float scaleMultiplier = Mathf.Min (scaleMultiplierX, scaleMultiplierY);
 
@@ -83,7 +83,7 @@ public class ChildMeshFitter : MonoBehaviour
 
 		// Runs only after every group has been measured, so the largest mesh of each parent
 		// decides that parent's scale and position.
-		foreach ( MeshFilter meshFilter in meshFilters2 )
+		foreach ( MeshFilter meshFilter in meshFilters )
 		{
 			if (meshFilter.transform.parent == transform)
 				continue;
