@@ -3,9 +3,9 @@ using System.Collections.Generic;
 
 public static class WeightedRandomizer
 {
-	public static WeightedRandomizer<R> From<R>(Dictionary<R, int> spawnRate)
+	public static WeightedRandomizer<R> From<R>(Dictionary<R, int> weights)
 	{
-		return new WeightedRandomizer<R>(spawnRate);
+		return new WeightedRandomizer<R>(weights);
     }
 }
 
@@ -38,21 +38,21 @@ public class WeightedRandomizer<T>
         int rng = _random.Next(0, amountSum);
 
         // Fallback if the loop finds nothing is the heaviest entry.
-        T lastVaule = sortedWeights[sortedWeights.Count - 1].Key;
+        T selected = sortedWeights[sortedWeights.Count - 1].Key;
         foreach (var item in sortedWeights)
         {
             // Walks cumulative ranges, e.g. weights 1 and 3 with rng 2: 2 is not below 1, subtract
             // to get 1, which is below 3, so the second is picked.
             if (rng < item.Value)
             {
-                lastVaule = item.Key;
+                selected = item.Key;
                 break;
             }
                 
             rng -= item.Value;
         }
 
-        return lastVaule;
+        return selected;
     }
 
     private List<KeyValuePair<T, int>> Sort(Dictionary<T, int> weights)
