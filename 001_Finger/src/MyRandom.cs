@@ -15,6 +15,6 @@ public class MyRandom
 	/// Max is exclusive; the cast truncates toward zero, so negative ranges round up rather than
 	/// down.
 	/// </summary>
-	public int Range(int min, int max) { return (int)(((double)min) + NextValue * (float)(max-min)); } 
-	public float Range(float min, float max) { return min + (float)NextValue * (float)(max-min); }
+	public int Range(int min, int max) { return (int)(min + NextValue * (float)(max-min)); } 
+	public float Range(float min, float max) { return min + (float)NextValue * (max-min); }
 }
