@@ -176,7 +176,7 @@ public class Animate {
         float endTime = startTime + duration;
         float startHeight = (transform as RectTransform).rect.height;
         int index = transform.GetSiblingIndex();
-        // Start heights are stored for this item and every sibling after it, which are taken out
+        // Start Y positions are stored for this item and every sibling after it, which are taken out
         // of layout so they can be moved by hand.
         float[] starty = new float[transform.parent.childCount - index];
         for (int i = index; i < transform.parent.childCount; ++i)
